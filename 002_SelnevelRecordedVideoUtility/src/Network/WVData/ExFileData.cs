@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Selnevel.Common.NetWork;
+using Selnevel.Common.Tools;
+using Selnevel.RecordedVideoUtility.Data;
+using Selnevel.RecordedVideoUtility.Tool;
+
+namespace Selnevel.RecordedVideoUtility.Network.WVData
+{
+    /// <summary>
+    /// Downloads recorded files from the card, either by ID or by type and date range. The camera
+    /// may answer with a single body or with a multipart stream.
+    /// </summary>
+    public class ExFileData : HttpProtocol
+    {
+        public delegate void GetRecordedFileDataDelegate(byte[] recordedFileData);
+
+        public ExFileData(ConnectionData connectData)
+            : base(connectData)
+        {
+        }
+
+        public bool GetFile(BaseMovieData.CodecType codecType, List<string> idList, ref List<byte[]> recordFileDataList, GetRecordedFileDataDelegate getRecordedFileData, RequestSettings requestSetting, BackgroundWorker worker = null)
+        {
+            ExFileParameter exFileParameter = new ExFileParameter();
+            exFileParameter.idList = idList;
+            int recordFileDataCount = 0;
+            return GetFile(codecType, exFileParameter, ref recordFileDataList, null, ref recordFileDataCount, requestSetting, worker);
+        }
+
+        public bool GetFile(BaseMovieData.CodecType codecType, ExFileParameter.ExFileType type, DateTime fromDate, DateTime toDate, string firstFileID, ref List<byte[]> recordFileDataList, GetRecordedFileDataDelegate getRecordedFileData, ref int recordedFileDataCount, RequestSettings requestSetting, BackgroundWorker worker = null)
+        {
+            ExFileParameter exFileParameter = new ExFileParameter();
+            exFileParameter.type = type;
+            exFileParameter.fromDate = fromDate;
+            exFileParameter.toDate = toDate;
+            exFileParameter.firstFileID = firstFileID;
+            return GetFile(codecType, exFileParameter, ref recordFileDataList, getRecordedFileData, ref recordedFileDataCount, requestSetting, worker);
+        }
+
+        private bool GetFile(BaseMovieData.CodecType codecType, ExFileParameter parameter, ref List<byte[]> recordFileDataList, GetRecordedFileDataDelegate getRecordedFileData, ref int recordedFileDataCount, RequestSettings requestSetting, BackgroundWorker worker = null)
+        {
+            // The outputs are reset before any early return, so callers never see data from a
+            // previous call.
+            recordFileDataList = new List<byte[]>();
+            recordedFileDataCount = 0;
+            try
+            {
+                string commandString = GetCommandString(parameter);
+                if (string.IsNullOrEmpty(commandString))
+                {
+                    return false;
+                }
+                bool flag = true;
+                H264DataExtractor h264DataExtractor = null;
+                // For H264 with a first file ID, that file is fetched first so its start time can
+                // be used. Files in the range stream are skipped until one with the same start
+                // time arrives, which keeps the download from starting before the requested file.
+                if (codecType == BaseMovieData.CodecType.H264 && !string.IsNullOrEmpty(parameter.firstFileID))
+                {
+                    ExFileParameter exFileParameter = new ExFileParameter();
+                    exFileParameter.idList = new List<string>();
+                    exFileParameter.idList.Add(parameter.firstFileID);
+                    try
+                    {
+                        if (Connect(GetCommandString(exFileParameter), (requestSetting != null) ? requestSetting : new RequestSettings()))
+                        {
+                            string responseHeader = GetResponseHeader("Content-Type");
+                            // The content type must match the requested codec: jpeg with JPEG,
+                            // octet_stream with H264.
+                            if ((!responseHeader.Equals("image/jpeg", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.JPEG) && (!responseHeader.Equals("application/octet_stream", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.H264))
+                            {
+                                return false;
+                            }
+                            byte[] src = ReadAll();
+                            if (src == null || src.Length == 0)
+                            {
+                                return false;
+                            }
+                            h264DataExtractor = new H264DataExtractor();
+                            if (!h264DataExtractor.AnalyzeMoov(src))
+                            {
+                                return false;
+                            }
+                            // Skipping starts only if the first file was found. If Connect fails,
+                            // flag stays true and every file is kept.
+                            flag = false;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        throw ex;
+                    }
+                    finally
+                    {
+                        Disconnect();
+                    }
+                }
+                if (Connect(commandString, (requestSetting != null) ? requestSetting : new RequestSettings()))
+                {
+                    string responseHeader2 = GetResponseHeader("Content-Type");
+                    if (responseHeader2.StartsWith("multipart/x-mixed-replace", StringComparison.OrdinalIgnoreCase))
+                    {
+                        // Assumes the header has no space after the semicolon; otherwise the
+                        // boundary keeps the prefix and no delimiter will match.
+                        string text = responseHeader2.Replace("multipart/x-mixed-replace;boundary=", string.Empty);
+                        string text2 = string.Empty;
+                        while (true)
+                        {
+                            if (worker != null && worker.CancellationPending)
+                            {
+                                break;
+                            }
+                            // Blank lines between parts are skipped. A stream that never sends the
+                            // closing boundary keeps this loop reading until the connection ends
+                            // or an exception is thrown.
+                            if (string.IsNullOrEmpty(text2 = ReadLine()))
+                            {
+                                continue;
+                            }
+                            if (text2.CompareTo("--" + text + "--") == 0)
+                            {
+                                break;
+                            }
+                            if (text2.CompareTo("--" + text) == 0)
+                            {
+                                string text3 = string.Empty;
+                                string contentLength = string.Empty;
+                                int num;
+                                while (!string.IsNullOrEmpty(text2 = ReadLine()))
+                                {
+                                    if (text2.StartsWith("Content-Type: ", StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        text3 = text2;
+                                    }
+                                    else if (text2.StartsWith("Content-Length: ", StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        contentLength = text2;
+                                    }
+                                }
+                                // A part with the wrong type, or with a missing or non-positive
+                                // length, ends the stream without failing, so the files kept so
+                                // far are still returned as success.
+                                if (((!text3.EndsWith("image/jpeg", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.JPEG) && (!text3.EndsWith("application/octet_stream", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.H264)) || (num = GetContentLengthByMulchPart(contentLength)) <= 0)
+                                {
+                                    break;
+                                }
+                                byte[] array = ReadByte(num);
+                                // A short read means a truncated part and fails the whole call.
+                                if (array == null || array.Length != num)
+                                {
+                                    return false;
+                                }
+                                if (!flag)
+                                {
+                                    H264DataExtractor h264DataExtractor2 = new H264DataExtractor();
+                                    if (!h264DataExtractor2.AnalyzeMoov(array))
+                                    {
+                                        return false;
+                                    }
+                                    // Once a match is found, flag stays true, so that file and all
+                                    // later ones are kept.
+                                    if (h264DataExtractor2.VideoStartTime == h264DataExtractor.VideoStartTime)
+                                    {
+                                        flag = true;
+                                    }
+                                }
+                                if (flag)
+                                {
+                                    if (getRecordedFileData != null)
+                                    {
+                                        getRecordedFileData(array);
+                                    }
+                                    else
+                                    {
+                                        recordFileDataList.Add(array);
+                                    }
+                                    recordedFileDataCount++;
+                                }
+                                array = null;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        if ((!responseHeader2.Equals("image/jpeg", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.JPEG) && (!responseHeader2.Equals("application/octet_stream", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.H264))
+                        {
+                            return false;
+                        }
+                        byte[] array2 = ReadAll();
+                        if (array2 == null || array2.Length == 0)
+                        {
+                            return false;
+                        }
+                        if (getRecordedFileData != null)
+                        {
+                            getRecordedFileData(array2);
+                        }
+                        else
+                        {
+                            recordFileDataList.Add(array2);
+                        }
+                        recordedFileDataCount++;
+                    }
+                }
+            }
+            catch (Exception ex2)
+            {
+                throw ex2;
+            }
+            finally
+            {
+                Disconnect();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Returns -1 when the prefix is absent and 0 when the number cannot be parsed. For
+        /// example, "Content-Length: 1024" gives 1024.
+        /// </summary>
+        private int GetContentLengthByMulchPart(string contentLength)
+        {
+            string text = "Content-Length: ";
+            if (contentLength.Length > text.Length && string.Compare(contentLength, 0, text, 0, text.Length) == 0)
+            {
+                int result = 0;
+                int.TryParse(contentLength.Replace(text, ""), out result);
+                return result;
+            }
+            return -1;
+        }
+
+        private bool FileTypeCheck(string contentType, string dstPath)
+        {
+            if (contentType.Equals("image/jpeg") && dstPath.IndexOf(".jpg") >= 0)
+            {
+                return true;
+            }
+            if (contentType.Equals("application/octet_stream") && dstPath.IndexOf(".mov") >= 0)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        private string GetCommandString(ExFileParameter parameter)
+        {
+            string text = string.Empty;
+            if (parameter != null)
+            {
+                if (parameter.idList != null)
+                {
+                    // An ID list takes precedence over type and dates. Several IDs are joined with
+                    // ':'.
+                    text = string.Format("-wvdata-/ExFileData?ID={0}", string.Join(":", parameter.idList.ToArray()));
+                }
+                else if (parameter.type != 0)
+                {
+                    text = string.Format("-wvdata-/ExFileData?type={0}", parameter.type.ToString());
+                    // Either end of the date range may be left open. For example, from 2020-01-02
+                    // 03:04:05 with no end gives date=20200102030405: (nothing after the colon).
+                    if (parameter.fromDate != ExFileParameter.NULL_DATETIME || parameter.toDate != ExFileParameter.NULL_DATETIME)
+                    {
+                        text += string.Format("&date={0}:{1}", (parameter.fromDate != ExFileParameter.NULL_DATETIME) ? UtilFunction.DateTimeToString(parameter.fromDate, "yyyyMMddHHmmss") : string.Empty, (parameter.toDate != ExFileParameter.NULL_DATETIME) ? UtilFunction.DateTimeToString(parameter.toDate, "yyyyMMddHHmmss") : string.Empty);
+                    }
+                }
+            }
+            return text;
+        }
+    }
+}
