@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using Selnevel.Common.Tools;
 using Selnevel.Common.NetWork.WVHttp;
 using Selnevel.Common.NetWork;
-using Selnevel.Common.NetWork.ConnectionData;
+using static Selnevel.Common.NetWork.ConnectionData;
 
 namespace Selnevel.Common.Control
 {

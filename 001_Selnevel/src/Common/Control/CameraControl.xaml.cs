@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Selnevel.Common.Tools;
 using Selnevel.Common.NetWork.WVHttp;
 using Selnevel.Common.NetWork;
-using Selnevel.Common.NetWork.ConnectionData;
+using static Selnevel.Common.NetWork.ConnectionData;
 using System.Windows.Resources;
 using System.Windows.Interop;
 
@@ -403,7 +403,7 @@ namespace Selnevel.Common.Control
             {
                 Size size;
                 // 画面サイズ切替
-                if (DefaultVideoSizeSet.GetDefaultVideoSizeSet() == DefaultVideoSizeSet.DefaultVideoSize.FullSize)
+                if ((DefaultVideoSizeSet.DefaultVideoSize)DefaultVideoSizeSet.GetDefaultVideoSizeSet() == DefaultVideoSizeSet.DefaultVideoSize.FullSize)
                 {
                     // Toggle between two sizes: 480x270 becomes 960x540. Any other width returns
                     // to 480x270. The width is truncated to int before comparing.

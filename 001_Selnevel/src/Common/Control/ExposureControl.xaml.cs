@@ -7,7 +7,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Selnevel.Common.NetWork.WVHttp;
-using Selnevel.Common.Extension;
 using System.Collections.ObjectModel;
 
 namespace Selnevel.Common.Control

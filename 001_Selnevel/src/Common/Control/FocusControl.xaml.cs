@@ -6,7 +6,7 @@ using Selnevel.Common;
 using Selnevel.Common.NetWork.WVHttp;
 using System.Windows.Input;
 using System.Windows.Threading;
-using AdminControl;
+using static Selnevel.Common.Control.AdminControl;
 
 namespace Selnevel.Common.Control
 {

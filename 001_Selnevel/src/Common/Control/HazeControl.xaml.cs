@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using Selnevel.Common;
 using Selnevel.Common.NetWork.WVHttp;
 using System.Windows.Threading;
-using AdminControl;
+using static Selnevel.Common.Control.AdminControl;
 
 namespace Selnevel.Common.Control
 {

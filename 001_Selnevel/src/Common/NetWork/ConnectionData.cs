@@ -12,8 +12,13 @@ namespace Selnevel.Common.NetWork
 
         public enum ConnectionType
         {
-            Nomal,
-            SSL,
+            Nomal = 0,
+            SSL = 1,
+            HTTP = Nomal,
+            NonSSL = Nomal,
+            Http = Nomal,
+            HTTPS = SSL,
+            Https = SSL,
         };
         [Flags]
         public enum CameraType

@@ -24,7 +24,7 @@ namespace Selnevel.Common.Tools
             get
             {
                 Size[] result = null;
-                if (DefaultVideoSizeSet.GetDefaultVideoSizeSet() == DefaultVideoSizeSet.VideoSizeSet.SET_16_9)
+                if ((DefaultVideoSizeSet.VideoSizeSet)DefaultVideoSizeSet.GetDefaultVideoSizeSet() == DefaultVideoSizeSet.VideoSizeSet.SET_16_9)
                 {
                     result = new Size[] { new Size(480, 270), new Size(960, 540) };
                 }

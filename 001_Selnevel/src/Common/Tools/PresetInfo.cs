@@ -1,5 +1,5 @@
 using System;
-using Selnevel.Common.NetWork.ConnectionData;
+using static Selnevel.Common.NetWork.ConnectionData;
 
 namespace Selnevel.Common.Tools
 {

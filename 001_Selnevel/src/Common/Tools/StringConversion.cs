@@ -58,7 +58,7 @@ namespace Selnevel.Common.Tools
         public static double ConvertAngle(double baseAngle, bool is4_3To16_9, CameraType cameraType)
         {
             // In this video size set, angles pass through unchanged.
-            if (DefaultVideoSizeSet.GetDefaultVideoSizeSet() == DefaultVideoSizeSetType.P16_9_V9_0)
+            if ((DefaultVideoSizeSetType)DefaultVideoSizeSet.GetDefaultVideoSizeSet() == DefaultVideoSizeSetType.P16_9_V9_0)
             {
                 return baseAngle;
             }

@@ -1,6 +1,6 @@
 using System;
 using Selnevel.Common.Tools;
-using ImageSizeForVBAdminTools;
+using static Selnevel.Common.Tools.ImageSizeForVBAdminTools;
 using System.Windows;
 
 namespace Selnevel.Common.Tools

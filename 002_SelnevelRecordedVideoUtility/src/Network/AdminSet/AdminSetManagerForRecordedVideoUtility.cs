@@ -29,7 +29,7 @@ namespace Selnevel.RecordedVideoUtility.Network.AdminSet
             string strOut = adminSet.DoAdminSetSyncStr(new AdminSetParameter { Em = 2, El = "bc00" });
             if (!string.IsNullOrEmpty(strOut))
             {
-                GetStringValue(strOut, "bc00", ref strGMTOffset);
+                GetStringValue(strOut, "bc00", out strGMTOffset);
             }
             return strGMTOffset;
         }

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace Selnevel.SXGATools.Common.Control
+namespace Selnevel.Common.Control
 {
     /// <summary>
     /// 入力制限テキストボックスクラス

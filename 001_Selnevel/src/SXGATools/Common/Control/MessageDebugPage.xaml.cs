@@ -4,9 +4,9 @@ using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Selnevel.SXGATools.Common.Tools;
+using Selnevel.Common.Tools;
 
-namespace Selnevel.SXGATools.Common.Control
+namespace Selnevel.Common.Control
 {
     /// <summary>
     /// メッセージデバッグ画面

@@ -1,4 +1,4 @@
-namespace Selnevel.SXGATools.Common.Control
+namespace Selnevel.Common.Control
 {
     /// <summary>
     /// 数値のみ入力可能なテキストボックスクラス

@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Selnevel.SXGATools.Common.NetWork.WVHttp;
+using Selnevel.Common.NetWork.WVHttp;
 
-namespace Selnevel.SXGATools.Common.Control
+namespace Selnevel.Common.Control
 {
     /// <summary>
     /// ZoomControl.xaml に相互作用ロジック
@@ -34,6 +34,10 @@ namespace Selnevel.SXGATools.Common.Control
         private double digitalZoomValueToScrollBarValueUnit = 0;
 
         private bool isEnabled;
+        /// <summary>
+        /// カメラ制御権の有無（s.control）
+        /// </summary>
+        private bool isControlRight;
         /// <summary>
         /// int.MinValue means no zoom has been received yet, so SetDigitalZoom skips repositioning
         /// the slider.
@@ -321,7 +325,7 @@ namespace Selnevel.SXGATools.Common.Control
         }
 
         // マウスホール回したところ
-        public void Control_Slider_ZoomControl_MouseWheel(object sender, MouseWheelEventArgs e)
+        public void Control_Slider_Zoom_MouseWheel(object sender, MouseWheelEventArgs e)
         {
             if (Control_Slider_ZoomControl.IsEnabled)
             {
@@ -362,12 +366,48 @@ namespace Selnevel.SXGATools.Common.Control
             checkZoomTimer.Start();
         }
 
+        /// <summary>
+        /// カメラ情報で取得する項目（制御権、デジタルズーム境界、ズーム範囲、ズーム値の順）
+        /// </summary>
+        private readonly string[] cameraInfoParameters = { "s.control", "c.1.zoom.d", "c.1.zoom.limit.min", "c.1.zoom.limit.max", "c.1.zoom" };
+        private readonly Type[] cameraInfoParametersType = { typeof(string), typeof(int), typeof(int), typeof(int), typeof(int) };
+
+        /// <summary>
+        /// カメラ情報取得完了：範囲と値を反映し、制御権があるときだけ操作可能にする
+        /// </summary>
+        public void CameraInformationCompleted(CameraInformation cameraInfo)
+        {
+            CameraInformation.CameraOperator[] notSupports;
+            object[] values = cameraInfo.GetLastCameraInformationArray(cameraInfoParameters, cameraInfoParametersType, out notSupports);
+            // The boundary is applied by the next Minimum or Maximum set, so it is taken first.
+            if (values[1] != null) { DigitalZoomBoundary = (int)values[1]; }
+            if (values[2] != null) { Minimum = (int)values[2]; }
+            if (values[3] != null) { Maximum = (int)values[3]; }
+            if (values[4] != null) { Value = (int)values[4]; }
+            if (values[0] != null)
+            {
+                isControlRight = ((string)values[0]).Contains("enabled");
+                IsEnabled = isControlRight;
+            }
+        }
+
+        /// <summary>
+        /// カメラ制御完了：ズーム結果があればスライダーに反映する
+        /// </summary>
+        public void ControlCameraCompleted(ControlCameraParameter controlCameraParameter)
+        {
+            if (controlCameraParameter != null && controlCameraParameter.ResultZoom != int.MinValue)
+            {
+                Value = controlCameraParameter.ResultZoom;
+            }
+        }
+
         private void ControlCameraZoom(object sender, EventArgs e)
         {
             // Stops the debounce so that a click or key command is not repeated by a pending tick.
             checkZoomTimer.Stop();
 
-            if (ControlZoom != null)
+            if (ControlZoom != null && isControlRight)
             {
                 ControlCameraParameter controlCameraParam = new ControlCameraParameter();
 

@@ -1,4 +1,4 @@
-namespace Selnevel.SXGATools.Common.Properties {
+namespace Selnevel.Common.Properties {
     /// <summary>
     ///   ローカライズされた文字列などを検索するための、厳密に型指定されたリソース クラスです。
     /// </summary>
@@ -28,7 +28,7 @@ namespace Selnevel.SXGATools.Common.Properties {
                 // Created on first use and cached; concurrent first calls may each build one,
                 // which is harmless since they are equivalent.
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Selnevel.SXGATools.Common.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Selnevel.Common.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Selnevel.SXGATools.Common.Tools
+namespace Selnevel.Common.Tools
 {
     /// <summary>
     /// VB Administrator Tools独自のdouble型コンバートクラスです。

@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace Selnevel.SXGATools.Common.Tools
+namespace Selnevel.Common.Tools
 {
     /// <summary>
     /// ツールの重複起動を許可しないようにするためのクラスです。

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Selnevel.SXGATools.Common.Tools
+namespace Selnevel.Common.Tools
 {
     //========================================================================
     // CRuntime DLL のロード処理クラス

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 
-namespace Selnevel.SXGATools.Common.Tools
+namespace Selnevel.Common.Tools
 {
     //========================================================================
     // Common MessageBox Class

@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 
-namespace Selnevel.SXGATools.Common.Tools
+namespace Selnevel.Common.Tools
 {
     /// <summary>
     /// VB管理者ツールのレジストリ回りの処理を行うメソッド群を提供するクラス

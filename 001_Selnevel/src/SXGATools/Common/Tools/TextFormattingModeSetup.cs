@@ -4,7 +4,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
 
-namespace Selnevel.SXGATools.Common.Tools
+namespace Selnevel.Common.Tools
 {
     /// <summary>
     /// テキストの描画モードの設定を行うクラス

@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel;
-using Selnevel.SXGATools.Common.NetWork;
+using Selnevel.Common.NetWork;
 
-namespace Selnevel.SXGATools.Common.NetWork.AdminSet
+namespace Selnevel.Common.NetWork.AdminSet
 {
 	/// <summary>
 	/// -set通信制御クラス。
@@ -183,6 +183,22 @@ namespace Selnevel.SXGATools.Common.NetWork.AdminSet
 		/// <returns></returns>
 		public bool DoAdminSetSync(AdminSetParameter adminSetParam, RequestSettings requestSetting)
 		{
+			string response;
+			return DoAdminSetSync(adminSetParam, requestSetting, out response);
+		}
+
+		/// <summary>
+		/// -set処理を同期で実行し、応答の文字列を返します（失敗時はnull）。
+		/// </summary>
+		public string DoAdminSetSyncStr(AdminSetParameter adminSetParam)
+		{
+			string response;
+			return DoAdminSetSync(adminSetParam, null, out response) ? response : null;
+		}
+
+		private bool DoAdminSetSync(AdminSetParameter adminSetParam, RequestSettings requestSetting, out string response)
+		{
+			response = null;
 			if (adminSetParam == null)
 			{
 				return false;
@@ -193,7 +209,7 @@ namespace Selnevel.SXGATools.Common.NetWork.AdminSet
 				if (Connect(GetCommandString(adminSetParam), (requestSetting == null) ? new RequestSettings() : requestSetting))
 				{
 					//受信
-					string response = ReadAllString();
+					response = ReadAllString();
 				}
 			}
 			catch
@@ -229,7 +245,7 @@ namespace Selnevel.SXGATools.Common.NetWork.AdminSet
 					cmdStr += "pt=" + adminSetParam.Pt.ToString();
 					isFst = false;
 				}
-				if (adminSetParam.Pa != AdminSetParameter.PaType.Null)
+				if (adminSetParam.Pa != AdminSetParameter.TransactionAttributeType.none)
 				{
 					if (!isFst)
 					{
@@ -274,7 +290,7 @@ namespace Selnevel.SXGATools.Common.NetWork.AdminSet
 					isFst = false;
 					cmdStr += "em=" + adminSetParam.Em.ToString();
 				}
-				if (adminSetParam.Lg != AdminSetParameter.LgType.Null)
+				if (adminSetParam.Lg != AdminSetParameter.LanguageType.none)
 				{
 					if (!isFst)
 					{

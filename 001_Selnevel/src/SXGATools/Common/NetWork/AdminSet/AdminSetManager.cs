@@ -1,4 +1,4 @@
-namespace Selnevel.SXGATools.Common.NetWork.AdminSet {
+namespace Selnevel.Common.NetWork.AdminSet {
     using System;
     using System.Net;
     using System.Web;
@@ -140,7 +140,7 @@ namespace Selnevel.SXGATools.Common.NetWork.AdminSet {
 		/// <summary>
 		/// AdminSet通信
 		/// </summary>
-		private AdminSet adminSet;
+		protected AdminSet adminSet;
 		/// <summary>
 		/// 中断要求があったかどうか
 		/// </summary>
@@ -746,7 +746,7 @@ namespace Selnevel.SXGATools.Common.NetWork.AdminSet {
         /// <param name="name">属性名</param>
         /// <param name="value">属性値</param>
         /// <returns>属性値が取得できたかどうか</returns>
-        private bool GetStringValue(string output, string name, out string value) {
+        protected bool GetStringValue(string output, string name, out string value) {
             value = null;
 
             try {
@@ -875,6 +875,7 @@ namespace Selnevel.SXGATools.Common.NetWork.AdminSet {
             /// 正常終了
             /// </summary>
             RetNrml = 0,
+            Ok = RetNrml,
             /// <summary>
             /// エラー (-1:デフォルト)
             /// </summary>

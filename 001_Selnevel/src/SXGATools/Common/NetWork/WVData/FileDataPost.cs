@@ -1,4 +1,4 @@
-namespace Selnevel.SXGATools.Common.NetWork.WVData {
+namespace Selnevel.Common.NetWork.WVData {
     using System;
     using System.IO.Compression;
 

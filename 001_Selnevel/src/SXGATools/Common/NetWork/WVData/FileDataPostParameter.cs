@@ -1,6 +1,6 @@
 using System;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVData
+namespace Selnevel.Common.NetWork.WVData
 {
     /// <summary>
     ///  FileDataPost.cgi用データパラメータ

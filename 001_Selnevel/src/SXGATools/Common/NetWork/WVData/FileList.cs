@@ -3,7 +3,7 @@ using System.Collections;
 using System.Net.Sockets;
 using System.ComponentModel;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVData
+namespace Selnevel.Common.NetWork.WVData
 {
 	/// <summary>
 	/// Class for related to control communication with Camera, and describes the method of communication control

@@ -1,4 +1,4 @@
-namespace Selnevel.SXGATools.Common.NetWork.WVData
+namespace Selnevel.Common.NetWork.WVData
 {
     /// <summary>
     /// A plain holder for one directory entry; every field starts empty and never null.

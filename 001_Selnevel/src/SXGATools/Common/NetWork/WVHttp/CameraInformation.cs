@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
     /// Runs info.cgi either as a one-shot request or as a multipart stream. It keeps the last
@@ -447,10 +447,10 @@ namespace Selnevel.SXGATools.Common.NetWork.WVHttp
 
                     if (elemStr.Length == 4)
                     {
-                        double x = Selnevel.SXGATools.Common.Tools.DoubleForVBAdminTools.Parse(elemStr[0]);
-                        double y = Selnevel.SXGATools.Common.Tools.DoubleForVBAdminTools.Parse(elemStr[1]);
-                        double width = Selnevel.SXGATools.Common.Tools.DoubleForVBAdminTools.Parse(elemStr[2]);
-                        double height = Selnevel.SXGATools.Common.Tools.DoubleForVBAdminTools.Parse(elemStr[3]);
+                        double x = Selnevel.Common.Tools.DoubleForVBAdminTools.Parse(elemStr[0]);
+                        double y = Selnevel.Common.Tools.DoubleForVBAdminTools.Parse(elemStr[1]);
+                        double width = Selnevel.Common.Tools.DoubleForVBAdminTools.Parse(elemStr[2]);
+                        double height = Selnevel.Common.Tools.DoubleForVBAdminTools.Parse(elemStr[3]);
 
                         retOjb = new System.Windows.Rect(x, y, width, height);
                     }

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
     /// Wraps the claim.cgi and yield.cgi requests; each request runs on its own BackgroundWorker

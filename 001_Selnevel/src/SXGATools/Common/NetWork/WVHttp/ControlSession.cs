@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
     /// control_session.cgiのプロトコルを管理する定義

@@ -1,11 +1,11 @@
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
     /// The defaults mark unset values: Priority -1, VidType null and OpnType None.
     /// </summary>
     public class ControlSessionParameter
     {
-        public enum OpenType { None = 0, Panorama = 1, Admin = 2, Mask = 3, Preset = 4, MD= 5,IDC = 6};
+        public enum OpenType { None = 0, Normal = None, Panorama = 1, Admin = 2, Mask = 3, Preset = 4, MD= 5,IDC = 6};
 
         public string SessionID { get; set; }
         public int Priority { get; set; }

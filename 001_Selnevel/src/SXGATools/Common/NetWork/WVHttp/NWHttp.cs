@@ -2,7 +2,7 @@ using System;
 using System.Net.Sockets;
 using System.ComponentModel;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
   /// <summary>
   /// Class for related to obtain session information, and describes the method of communication control
@@ -502,10 +502,43 @@ namespace Selnevel.SXGATools.Common.NetWork.WVHttp
                   switch (retStrings[1])
                   {
                     case "on":
-                      cameraParam.Shade = ControlCameraParameter.OnOff.on;
+                      cameraParam.Shade = ControlCameraParameter.ShadeCorrectionMode.on;
                       break;
                     case "off":
-                      cameraParam.Shade = ControlCameraParameter.OnOff.off;
+                      cameraParam.Shade = ControlCameraParameter.ShadeCorrectionMode.off;
+                      break;
+                    case "auto":
+                      cameraParam.Shade = ControlCameraParameter.ShadeCorrectionMode.auto;
+                      break;
+                    case "center":
+                      cameraParam.Shade = ControlCameraParameter.ShadeCorrectionMode.center;
+                      break;
+                  }
+                }
+              }
+              // defog
+              else if (retStrings[0].IndexOf("defog") >= 0)
+              {
+                if (retStrings[0].EndsWith("param"))
+                {
+                  int param = 0;
+                  if (int.TryParse(retStrings[1], out param) == true)
+                  {
+                    cameraParam.DefogParam = param;
+                  }
+                }
+                else if (retStrings[0].EndsWith("defog"))
+                {
+                  switch (retStrings[1])
+                  {
+                    case "on":
+                      cameraParam.Defog = ControlCameraParameter.DefogMode.on;
+                      break;
+                    case "off":
+                      cameraParam.Defog = ControlCameraParameter.DefogMode.off;
+                      break;
+                    case "auto":
+                      cameraParam.Defog = ControlCameraParameter.DefogMode.auto;
                       break;
                   }
                 }
@@ -838,7 +871,7 @@ namespace Selnevel.SXGATools.Common.NetWork.WVHttp
                       + "-" + controlCameraParam.WhiteBlanceBGain.ToString();
         }
 
-        if (controlCameraParam.Shade != ControlCameraParameter.OnOff.none)
+        if (controlCameraParam.Shade != ControlCameraParameter.ShadeCorrectionMode.none)
         {
           if (isFirstParam == false)
           {
@@ -856,6 +889,26 @@ namespace Selnevel.SXGATools.Common.NetWork.WVHttp
           }
           isFirstParam = false;
           commandStr += "shade.param=" + controlCameraParam.ShadeParam.ToString();
+        }
+
+        if (controlCameraParam.Defog != ControlCameraParameter.DefogMode.none)
+        {
+          if (isFirstParam == false)
+          {
+            commandStr += "&";
+          }
+          isFirstParam = false;
+          commandStr += "defog=" + controlCameraParam.Defog;
+        }
+
+        if (controlCameraParam.DefogParam >= 0)
+        {
+          if (isFirstParam == false)
+          {
+            commandStr += "&";
+          }
+          isFirstParam = false;
+          commandStr += "defog.param=" + controlCameraParam.DefogParam.ToString();
         }
 
         if (controlCameraParam.Focus != ControlCameraParameter.FocusMode.none)
@@ -1068,7 +1121,15 @@ namespace Selnevel.SXGATools.Common.NetWork.WVHttp
     /// <summary>
     /// Shade correction
     /// </summary>
-    public OnOff Shade { get; set; }
+    public ShadeCorrectionMode Shade { get; set; }
+    public enum ShadeCorrectionMode
+    {
+      none = -1,
+      off,
+      on,
+      auto,
+      center
+    }
     public enum OnOff
     {
       none = -1,
@@ -1082,6 +1143,36 @@ namespace Selnevel.SXGATools.Common.NetWork.WVHttp
     public int ShadeParam { get; set; }
 
     #endregion ShadeCorrectionsParam
+
+    #region DefogParam
+    /// <summary>
+    /// Defog mode
+    /// </summary>
+    public DefogMode Defog { get; set; }
+    public enum DefogMode
+    {
+      none = -1,
+      off,
+      on,
+      auto
+    }
+
+    /// <summary>
+    /// Parameter of defog
+    /// </summary>
+    public int DefogParam { get; set; }
+    #endregion DefogParam
+
+    /// <summary>
+    /// Image stabilizer type
+    /// </summary>
+    public enum ISType
+    {
+      none = -1,
+      off,
+      on1,
+      on2
+    }
 
     #region FocusParam
     /// <summary>
@@ -1189,8 +1280,10 @@ namespace Selnevel.SXGATools.Common.NetWork.WVHttp
       WhiteBlance = WhiteBalanceMode.none;
       WhiteBlanceRGain = -1;
       WhiteBlanceBGain = -1;
-      Shade = OnOff.none;
+      Shade = ShadeCorrectionMode.none;
       ShadeParam = -1;
+      Defog = DefogMode.none;
+      DefogParam = -1;
       Focus = FocusMode.none;
       FocusValue = -1;
       Pan = string.Empty;

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
     /// Downloads a panorama image as raw bytes on a BackgroundWorker.

@@ -1,4 +1,4 @@
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
     /// An empty session ID and a PanoramaNumber of 0 both mean the parameter is left out of the

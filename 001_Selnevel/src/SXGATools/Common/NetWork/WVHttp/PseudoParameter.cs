@@ -1,6 +1,6 @@
 using System;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
     /// pseudo.cgiのパラメータ

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
     /// image.cgiのプロトコルを管理する定義

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Net;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp
+namespace Selnevel.Common.NetWork.WVHttp
 {
     /// <summary>
     /// video.cgiのプロトコルを管理する定義

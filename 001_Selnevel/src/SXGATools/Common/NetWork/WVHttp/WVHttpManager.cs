@@ -3,9 +3,8 @@ using System.Collections;
 using System.Linq;
 using System.IO;
 using System.Net;
-using Selnevel.SXGATools.Common.NetWork.GenericHttp;
 
-namespace Selnevel.SXGATools.Common.NetWork.WVHttp 
+namespace Selnevel.Common.NetWork.WVHttp 
 {
     /// <summary>
     /// Facade over the per-request HTTP classes: each call builds a fresh request object sharing
@@ -189,8 +188,8 @@ namespace Selnevel.SXGATools.Common.NetWork.WVHttp
 
         private ControlSessionParameter.OpenType openType = ControlSessionParameter.OpenType.Normal;
 
-        private RequestSettings.AuthenticMethodType cameraAuthenticMethod = RequestSettings.AuthenticMethodType.NotUse;
-        private RequestSettings.AuthenticMethodType proxyAuthenticMethod = RequestSettings.AuthenticMethodType.NotUse;
+        protected RequestSettings.AuthenticMethodType cameraAuthenticMethod = RequestSettings.AuthenticMethodType.NotUse;
+        protected RequestSettings.AuthenticMethodType proxyAuthenticMethod = RequestSettings.AuthenticMethodType.NotUse;
         /// <summary>
         /// True once either authentication method is no longer NotUse; the second constructor
         /// starts both at Unknown, so the property is true for the whole life of such an instance.
@@ -281,12 +280,12 @@ namespace Selnevel.SXGATools.Common.NetWork.WVHttp
             }
         }
 
-        private void CameraAuthenticMethodChanged(RequestSettings.AuthenticMethodType authorizationType)
+        protected void CameraAuthenticMethodChanged(RequestSettings.AuthenticMethodType authorizationType)
         {
             cameraAuthenticMethod = authorizationType;
         }
 
-        private void ProxyAuthenticMethodChanged(RequestSettings.AuthenticMethodType authorizationType)
+        protected void ProxyAuthenticMethodChanged(RequestSettings.AuthenticMethodType authorizationType)
         {
             proxyAuthenticMethod = authorizationType;
         }
