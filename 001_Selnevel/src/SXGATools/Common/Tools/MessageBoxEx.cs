@@ -233,9 +233,9 @@ namespace Selnevel.Common.Tools
         /// </summary>
         public void HideExcept()
         {
-            if (null != modelessMessageBox)
+            if (null != exceptionMessageBox)
             {
-                modelessMessageBox.Close();
+                exceptionMessageBox.Close();
             }
         }
         #endregion
