@@ -1249,7 +1249,7 @@ namespace Selnevel.RecordedVideoUtility
                     this.filterSetting.Download.Count > 0)
                 {
                     newList = null;
-                    (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, out newList);
+                    (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, ref newList);
                 }
 
                 // ダウンロード可否のソートを行う
@@ -1530,9 +1530,9 @@ namespace Selnevel.RecordedVideoUtility
                                     // 録音データを格納するための変数の初期化
                                     List<byte[]> recordFileDataList = new List<byte[]>();
 
-                                    int getRecordedFileCount;
+                                    int getRecordedFileCount = 0;
 
-                                    CameraCommunicator.GetRecordFileDataResult getRecordedResult = (Application.Current as App).CameraCommunicator.GetRecordFileData(indexData.RecordType, indexData.Codec, getRecordFileFromDate, getRecordFileToDate, downloadableList[i].ID, out recordFileDataList, new Network.WVData.ExFileData.GetRecordedFileDataDelegate(this.GetRecordedFileData), out getRecordedFileCount, worker);
+                                    CameraCommunicator.GetRecordFileDataResult getRecordedResult = (Application.Current as App).CameraCommunicator.GetRecordFileData(indexData.RecordType, indexData.Codec, getRecordFileFromDate, getRecordFileToDate, downloadableList[i].ID, ref recordFileDataList, new Network.WVData.ExFileData.GetRecordedFileDataDelegate(this.GetRecordedFileData), ref getRecordedFileCount, worker);
                                     // 録画映像のソケット取得結果のエラーチェック
                                     switch (getRecordedResult)
                                     {
@@ -1671,7 +1671,7 @@ namespace Selnevel.RecordedVideoUtility
                     this.filterSetting.Download.Count > 0)
                 {
                     newList = null;
-                    (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, out newList);
+                    (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, ref newList);
                 }
 
                 // ダウンロード可否のソートを行う
@@ -1823,7 +1823,7 @@ namespace Selnevel.RecordedVideoUtility
                 // 記録映像データを録画日時指定で取得する
                 if (recordFileData == null)
                 {
-                    switch ((Application.Current as App).CameraCommunicator.GetRecordFileData(indexData.RecordType, indexData.Codec, imageId.ID, out recordFileData))
+                    switch ((Application.Current as App).CameraCommunicator.GetRecordFileData(indexData.RecordType, indexData.Codec, imageId.ID, ref recordFileData))
                     {
                         case CameraCommunicator.GetRecordFileDataResult.FileTypeChange:
                             return RecordedVideoUtilityMessageBox.MessageCode.Warning_OverwritingDifferentFormatImage2;
@@ -1842,7 +1842,7 @@ namespace Selnevel.RecordedVideoUtility
                     DateTime jpegDateTime = DateTime.MinValue;
                     Int16 timezone = 0;
                     // jpegヘッダから日付情報を取得
-                    if (result = JpegInformation.GetImageTime(recordFileData, out jpegDateTime, out timezone))
+                    if (result = JpegInformation.GetImageTime(recordFileData, ref jpegDateTime, ref timezone))
                     {
                         // 録画開始日時との差が有効範囲を超える場合は上書きされた映像とみなす
                         TimeSpan spanTime = jpegDateTime.AddMinutes(timezone) - (indexData.RecStartDate.AddHours(indexData.DateOffset));
@@ -2025,7 +2025,7 @@ namespace Selnevel.RecordedVideoUtility
 
             // 条件に合ったデータを取得する
             List<IndexData> indexDataList = new List<IndexData>();
-            (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, out indexDataList);
+            (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, ref indexDataList);
 
             // 一覧を作成する
             indexDataList.Sort(new MovieListSorter(this.sortType, this.sortDirection));
@@ -2247,7 +2247,7 @@ namespace Selnevel.RecordedVideoUtility
                     this.filterSetting.Download.Count > 0)
                 {
                     newList = null;
-                    (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, out newList);
+                    (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, ref newList);
                 }
 
                 // ダウンロード可否のソートを行う
@@ -2443,7 +2443,7 @@ namespace Selnevel.RecordedVideoUtility
                 this.filterSetting.Download.Count > 0)
             {
                 newList = null;
-                (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, out newList);
+                (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, ref newList);
             }
 
             this.RenewalListView(newList);
@@ -3151,7 +3151,7 @@ namespace Selnevel.RecordedVideoUtility
                     this.filterSetting.Download.Count > 0)
                 {
                     newList = null;
-                    (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, out newList);
+                    (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, ref newList);
                 }
 
                 // ダウンロード可否のソートを行う
@@ -3309,7 +3309,7 @@ namespace Selnevel.RecordedVideoUtility
                 this.filterSetting.Download.Count > 0)
             {
                 newList = null;
-                (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, out newList);
+                (Application.Current as App).IndexMng.GetFilteredDataList(this.filterSetting, ref newList);
             }
 
             // ダウンロード可否のソートを行う

@@ -204,7 +204,7 @@ namespace Selnevel.RecordedVideoUtility.Control
         /// </summary>
         /// <param name="setting">取得したフィルタ設定</param>
         /// <returns>取得時の結果</returns>
-        public bool GetFilterSetting(ref FilterSettingData setting)
+        public bool GetFilterSetting(out FilterSettingData setting)
         {
             // Any setting passed in is replaced, so callers always receive a fresh object even
             // when false is returned.

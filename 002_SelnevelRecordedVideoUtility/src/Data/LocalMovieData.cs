@@ -90,7 +90,7 @@ namespace Selnevel.RecordedVideoUtility.Data
                     Int16 timeOffSet = 0;
                     // JPEG files whose time cannot be read are skipped; the offset read from the
                     // file is added in minutes.
-                    if (Common.Tools.JpegInformation.GetImageTime(fileName, out imageTime, out timeOffSet))
+                    if (Common.Tools.JpegInformation.GetImageTime(fileName, ref imageTime, ref timeOffSet))
                     {
                         ImageList.Add(new ImageId(System.IO.Path.GetFileNameWithoutExtension(fileName), imageTime.AddMinutes(timeOffSet), 0));
                         // Recomputes spans after every add so each entry's TimeSpan stays relative

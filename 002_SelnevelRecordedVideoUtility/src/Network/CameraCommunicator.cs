@@ -8,7 +8,7 @@ using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Network.AdminSet;
 using Selnevel.RecordedVideoUtility.Network.WVData;
 using Selnevel.RecordedVideoUtility.Network.WVHttp;
-using Selnevel.RecordedVideoUtility.Network.WVHttp.Exmem;
+using static Selnevel.RecordedVideoUtility.Network.WVHttp.Exmem;
 using Selnevel.RecordedVideoUtility.Tool;
 
 namespace Selnevel.RecordedVideoUtility.Network

@@ -306,7 +306,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
                         // queried.
                         break;
                     }
-                    if (app.CameraCommunicator.CheckSDCardStatus(false) != Selnevel.EOSDigital.Sample.SDK.CameraCommunicator.SDCardStatus.Normal)
+                    if (app.CameraCommunicator.CheckSDCardStatus(false) != RecordedVideoUtilityMessageBox.MessageCode.None)
                     {   // SDカードが正常でない場合は、終了する
                         break;
                     }

@@ -9,7 +9,6 @@ using Selnevel.Common;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.NetWork.WVHttp;
 using Selnevel.RecordedVideoUtility.Tool;
-using Selnevel.RecordedVideoUtility.ViewModel;
 
 namespace Selnevel.RecordedVideoUtility.Network.WVHttp
 {
