@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Selnevel.RecordedVideoUtility;
+using Selnevel.RecordedVideoUtility.Data;
+using Selnevel.RecordedVideoUtility.Tool;
+using Xunit;
+
+namespace Selnevel.Tests
+{
+    public class RecordedListTests
+    {
+        static IndexData Row(int day, BaseMovieData.CodecType codec, bool onCard, IndexData.DownloadedType local)
+        {
+            return new IndexData { RecStartDate = new DateTime(2024, 1, day, 1, 0, 0), RecLastDate = new DateTime(2024, 1, day, 1, 59, 59), DateOffset = 9,
+                Codec = codec, RecordType = BaseMovieData.RecType.EVNT, SDCardExist = onCard, LocalExist = local, SDCardImageNumber = day };
+        }
+
+        // IndexManager.Merge and MovieListSorter name MovieListViewColumn.ColumnDataType, an enum nested in a WPF
+        // GridViewColumn: under Mono that loads PresentationFramework, so they are not run here.
+        [Fact]
+        public void IndexManagerTurnsCardEntriesAndFoldersIntoRowsFiltersAndSavesThem()
+        {
+            string host = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            try
+            {
+                // A camera list entry (GMT) spans the local hour of its first image, in camera time.
+                var manager = new IndexManager { GMTOffset = 5.5 };
+                var card = new SDMoiveData { Codec = BaseMovieData.CodecType.JPEG, RecordType = BaseMovieData.RecType.EVNT };
+                card.ImageList.Add(new BaseMovieData.ImageId("E0000000001", new DateTime(2024, 1, 5, 10, 30, 15), 0));
+                manager.SetSDIndexData(card);
+                Assert.Equal(new DateTime(2024, 1, 5, 10, 30, 0), card.StartDate);
+                Assert.Equal(new DateTime(2024, 1, 5, 11, 29, 59), card.LastDate);
+
+                // The row's download folder reads back as the same row.
+                var row = new IndexData { SDIndexData = card };
+                row.SetProperties();
+                var local = new LocalMovieData { DownloadFolderPath = Path.Combine(host, UtilFunction.GetMoiveFolderName(row)) };
+                manager.SetLocalIndexData(local);
+                Assert.Equal(new[] { card.StartDate, card.LastDate }, new[] { local.StartDate, local.LastDate });
+                Assert.Equal(5.5, local.DateOffset);
+
+                // The filter keeps the rows it selects; its dates are local time.
+                IndexData complete = Row(1, BaseMovieData.CodecType.JPEG, true, IndexData.DownloadedType.COMPLETE);
+                IndexData partly = Row(2, BaseMovieData.CodecType.H264, true, IndexData.DownloadedType.DOWNLOADPARTLY);
+                IndexData pcOnly = Row(3, BaseMovieData.CodecType.JPEG, false, IndexData.DownloadedType.COMPLETE);
+                IndexData notLoaded = Row(4, BaseMovieData.CodecType.JPEG, true, IndexData.DownloadedType.NOTDOWNLOAD);
+                manager.DataList.AddRange(new[] { complete, partly, pcOnly, notLoaded });
+                var setting = new FilterSettingData { ExistInCamera = true };
+                setting.Download.Add(IndexData.DownloadedType.COMPLETE);
+                setting.Download.Add(IndexData.DownloadedType.DOWNLOADPARTLY);
+                List<IndexData> filtered = null;
+                manager.GetFilteredDataList(setting, ref filtered);
+                Assert.Equal(new[] { complete, partly }, filtered);
+                setting = new FilterSettingData { StartDate = new DateTime(2024, 1, 2, 10, 30, 0), EndDate = new DateTime(2024, 1, 4, 10, 0, 0) };
+                setting.Codec.Add(BaseMovieData.CodecType.JPEG);
+                filtered = null;
+                manager.GetFilteredDataList(setting, ref filtered);
+                Assert.Equal(new[] { pcOnly }, filtered);
+
+                // rvListIndex round-trips the rows.
+                Assert.Equal(RecordedVideoUtilityMessageBox.MessageCode.None, manager.SaveIndex(host));
+                var loaded = new IndexManager();
+                Assert.True(loaded.LoadIndex(host));
+                Assert.Equal(manager.DataList.Select(x => x.ToString()), loaded.DataList.Select(x => x.ToString()));
+            }
+            finally
+            {
+                if (Directory.Exists(host))
+                {
+                    Directory.Delete(host, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void IsSupportCameraAcceptsOnlyListedHardwareIds()
+        {
+            Assert.True(UtilFunction.IsSupportCamera("3A01"));
+            Assert.False(UtilFunction.IsSupportCamera("FFFF"));
+            Assert.False(UtilFunction.IsSupportCamera(string.Empty));
+        }
+    }
+}
