@@ -77,7 +77,7 @@ namespace Selnevel.Stubs
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        /// <summary>CameraStandIn.exe port folder user password [hardwareID] [gmtOffset]</summary>
+        /// <summary>CameraStandIn.exe port folder user password [hardwareID (3A01)] [GMT offset h (9)]</summary>
         public static void Main(string[] args)
         {
             if (args.Length < 4)
@@ -85,7 +85,7 @@ namespace Selnevel.Stubs
                 Console.WriteLine("usage: CameraStandIn.exe <port> <recordings folder> <user> <password> [<hardware id> [<GMT offset h>]]");
                 return;
             }
-            using (CameraStandIn camera = new CameraStandIn(int.Parse(args[0]), args[1], args[2], args[3], args.Length > 4 ? args[4] : string.Empty))
+            using (CameraStandIn camera = new CameraStandIn(int.Parse(args[0]), args[1], args[2], args[3], args.Length > 4 ? args[4] : "3A01"))
             {
                 if (args.Length > 5)
                 {
@@ -135,7 +135,7 @@ namespace Selnevel.Stubs
             }
             catch (Exception)
             {
-                try { context.Response.Abort(); } catch { }
+                try { Reply(context, 400, "text/plain", Encoding.ASCII.GetBytes("400 Bad Request\r\n")); } catch { context.Response.Abort(); }
             }
         }
 
