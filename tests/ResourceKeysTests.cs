@@ -114,5 +114,18 @@ namespace Selnevel.Tests
             AssertDefined(keys, dictionary);
             Assert.Equal("1/250", string.Format(dictionary["CMN_Other_ExposureControlShutterSpeedTemplate"].Value, 250));
         }
+
+        [Fact]
+        public void LoginUserNameBoxHasAPatternThatRefusesWhatBasicAuthCannotCarry()
+        {
+            // InputLimitationTextBox matches its InvalidPattern on every text change: without one it throws.
+            XNamespace local = "clr-namespace:Selnevel.Common.Control";
+            var box = XDocument.Load(Path.Combine(Root(), "001_Selnevel/src/Common/Control/LoginControl.xaml"))
+                .Descendants(local + "InputLimitationTextBox").Single(e => e.Attribute(X + "Name").Value == "Control_TextBox_UserName");
+            string pattern = box.Attribute("InvalidPattern").Value;
+            Assert.False(Regex.IsMatch("root_01.admin", pattern));
+            Assert.True(Regex.IsMatch("user:name", pattern));
+            Assert.True(Regex.IsMatch("user name", pattern));
+        }
     }
 }

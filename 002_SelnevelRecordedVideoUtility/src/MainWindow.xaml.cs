@@ -3796,7 +3796,7 @@ namespace Selnevel.RecordedVideoUtility
         /// <param name="e">System.Windows.DependencyPropertyChangedEventArgs</param>
         private void Control_Grid_WindowDisable_IsVisibleChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
-            this.Control_StackPanel_Root.IsEnabled = (this.Control_Grid_WindowDisable.Visibility == Visibility.Hidden) ? true : false;
+            this.Control_StackPanel_Root.IsEnabled = (this.Control_Grid_WindowDisable.Visibility != Visibility.Visible) ? true : false;
         }
 
         #endregion Operate Control

@@ -2588,7 +2588,8 @@ namespace Selnevel.RecordedVideoUtility.Control
                         {
                             h264DecoderManager = new H264DecoderManager(UpdateImage);
                         }
-                        result = this.h264DecoderManager.AnalyzeData(br.ReadBytes((int)fi.Length), imageIdArray[i].ID);
+                        byte[] movData = br.ReadBytes((int)fi.Length);
+                        result = this.h264DecoderManager.AnalyzeData(movData, imageIdArray[i].ID);
                         if (result)
                         {
                             if (h264DecoderManager == null)
@@ -2618,7 +2619,7 @@ namespace Selnevel.RecordedVideoUtility.Control
                         {
                             this.Dispatcher.Invoke((Action)(() =>
                             {
-                                this.DispH264FirstFrame(br.ReadBytes((int)fi.Length), imageIdArray[i].ID);
+                                this.DispH264FirstFrame(movData, imageIdArray[i].ID);
                             }));
                             isDispResult = true;
                         }
