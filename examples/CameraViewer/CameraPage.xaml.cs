@@ -28,6 +28,8 @@ namespace CameraViewer
                 Application.Current.Shutdown();
                 return;
             }
+            // The information and video streams each keep a connection open (as the program does, app.xaml.cs).
+            System.Net.ServicePointManager.DefaultConnectionLimit = 16;
             manager = new WVHttpManager(new ConnectionData((ConnectionData)null) { HostName = args[1], UserName = args[2], Password = args[3] }, true);
 
             // Panel -> camera
