@@ -16,7 +16,7 @@ using System.Threading;
 
 namespace Selnevel.Stubs
 {
-    public class CameraStandIn : IDisposable
+    public partial class CameraStandIn : IDisposable
     {
         public const string BOUNDARY = "StandInBoundary";
         private const string DATE_FORMAT = "yyyyMMddHHmmss";
@@ -71,6 +71,16 @@ namespace Selnevel.Stubs
                 { "/-wvdata-/ExFileData", ExFileData },
                 { "/-wvdata-/ExFileDelete", ExFileDelete },
                 { "/admin/-set-", AdminSet },
+                { "/-wvhttp-01-/claim.cgi", Claim },
+                { "/-wvhttp-01-/yield.cgi", Yield },
+                { "/-wvhttp-01-/control.cgi", Control },
+                { "/-wvhttp-01-/image.cgi", Image },
+                { "/-wvhttp-01-/video.cgi", Video },
+                { "/-wvhttp-01-/panorama.cgi", Panorama },
+                { "/-wvhttp-01-/pseudo.cgi", Pseudo },
+                { "/-wvdata-/FileList", FileList },
+                { "/-wvdata-/FileData", FileData },
+                { "/-wvdata-/FileDelete", FileDelete },
             };
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
@@ -123,6 +133,12 @@ namespace Selnevel.Stubs
                 }
                 else if (Handlers.TryGetValue(context.Request.Url.AbsolutePath, out handler))
                 {
+                    // Streams (video.cgi, info.cgi?type=stream) run on, taking the lock per part.
+                    if (context.Request.Url.AbsolutePath.EndsWith("/video.cgi") || context.Request.QueryString["type"] == "stream")
+                    {
+                        handler(context);
+                        return;
+                    }
                     lock (sync)
                     {
                         handler(context);
@@ -235,12 +251,6 @@ namespace Selnevel.Stubs
         #endregion
 
         #region -wvhttp-01-
-        private void Info(HttpListenerContext context)
-        {
-            // f.sd: 0 no card, 1 card, 2 write-protected card
-            Text(context, "s.hardware.id:=" + HardwareID, "f.sd:=" + (!HasCard ? 0 : IsWriteProtected ? 2 : 1));
-        }
-
         private void Open(HttpListenerContext context)
         {
             string sid = Guid.NewGuid().ToString("N").Substring(0, 16);
@@ -267,6 +277,8 @@ namespace Selnevel.Stubs
             {
                 sessions.Remove(sid);
                 if (lockSession == sid) { lockSession = null; }
+                if (controlHolder == sid) { controlHolder = null; stateVersion++; }
+                pseudoSessions.Remove(sid);
                 Text(context);
             }
         }
@@ -439,16 +451,24 @@ namespace Selnevel.Stubs
         private void AdminSet(HttpListenerContext context)
         {
             List<string> lines = new List<string> { "Status=0" };
-            string elements = context.Request.QueryString["el"];
+            NameValueCollection query = context.Request.QueryString;
+            // Any parameter but the request's own (pt, pa, el, tl, id, em, lg) is a setting to write.
+            foreach (string key in query.AllKeys.Where(k => k != null && !new[] { "pt", "pa", "el", "tl", "id", "em", "lg" }.Contains(k)))
+            {
+                AdminSettings[key] = query[key];
+            }
+            string elements = query["el"];
             foreach (string element in (elements ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string value;
                 if (AdminSettings.TryGetValue(element, out value))
                 {
                     lines.Add("Val" + element + "=" + Uri.EscapeDataString(value));
+                    if (query["tl"] != null) { lines.Add("Typ" + element + "=var"); }
                 }
             }
-            Text(context, lines.ToArray());
+            // AdminSetManager reads values up to "\n"; a CR would stay in them.
+            Reply(context, 200, "text/plain", Encoding.UTF8.GetBytes(string.Concat(lines.Select(l => l + "\n"))));
         }
         #endregion
     }
