@@ -64,7 +64,7 @@ namespace Selnevel.Stubs
             {
                 if (items == null || items.Any(i => pair.Key == i || pair.Key.StartsWith(i + ".")))
                 {
-                    lines.Append(pair.Key + (pair.Key == "s.control" && sid == controlHolder ? "==" : ":=") + pair.Value + "\n");
+                    lines.Append(pair.Key + (pair.Key == "s.control" && pair.Value == "enabled" ? "==" : ":=") + pair.Value + "\n");
                 }
             }
             return lines.ToString();
@@ -164,7 +164,7 @@ namespace Selnevel.Stubs
             foreach (string key in query.AllKeys.Where(k => k != "s"))
             {
                 string item = key == "c" ? "c" : "c.1." + key;
-                if (!CameraState.ContainsKey(item))
+                if (!CameraState.ContainsKey(item) || string.IsNullOrEmpty(query[key]))
                 {
                     continue;
                 }
@@ -182,17 +182,18 @@ namespace Selnevel.Stubs
             Text(context, lines.ToArray());
         }
 
-        /// <summary>Sets an item: numbers clamped to its limits, list items only to a listed name.</summary>
+        /// <summary>Sets an item: a number within its limits (limit.min/max or min/max), a listed name, or any value.</summary>
         private void Set(string item, string value)
         {
-            int number;
             string min, max, list;
-            if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) && CameraState.ContainsKey(item + ".limit.min"))
+            int number;
+            if (CameraState.TryGetValue(item + ".limit.min", out min) && CameraState.TryGetValue(item + ".limit.max", out max)
+                || CameraState.TryGetValue(item + ".min", out min) && CameraState.TryGetValue(item + ".max", out max))
             {
-                value = Math.Max(Int(item + ".limit.min"), Math.Min(Int(item + ".limit.max"), number)).ToString(CultureInfo.InvariantCulture);
-            }
-            else if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) && CameraState.TryGetValue(item + ".min", out min) && CameraState.TryGetValue(item + ".max", out max))
-            {
+                if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
+                {
+                    return;
+                }
                 value = Math.Max(int.Parse(min, CultureInfo.InvariantCulture), Math.Min(int.Parse(max, CultureInfo.InvariantCulture), number)).ToString(CultureInfo.InvariantCulture);
             }
             else if (CameraState.TryGetValue(item + ".list", out list) && !list.Split(',').Contains(value))
