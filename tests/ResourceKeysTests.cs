@@ -123,9 +123,9 @@ namespace Selnevel.Tests
             var box = XDocument.Load(Path.Combine(Root(), "001_Selnevel/src/Common/Control/LoginControl.xaml"))
                 .Descendants(local + "InputLimitationTextBox").Single(e => e.Attribute(X + "Name").Value == "Control_TextBox_UserName");
             string pattern = box.Attribute("InvalidPattern").Value;
-            Assert.False(Regex.IsMatch("root_01.admin", pattern));
-            Assert.True(Regex.IsMatch("user:name", pattern));
-            Assert.True(Regex.IsMatch("user name", pattern));
+            Assert.DoesNotMatch(pattern, "root_01.admin");
+            Assert.Matches(pattern, "user:name");
+            Assert.Matches(pattern, "user name");
         }
     }
 }
