@@ -201,6 +201,32 @@ namespace Selnevel.Tests
         }
 
         [Fact]
+        public void DecoderManagerKeepsStepPositionWhenTheSameClipIsAnalysedAgain()
+        {
+            Assert.True(H264DecControl.LoadDecLib());
+            byte[] clip = ReadData("H264Clip.mov");
+            var pictures = new Pictures();
+            var manager = new H264DecoderManager(pictures.Add);
+            Assert.True(manager.AnalyzeData(clip, "R0000000001"));
+            Assert.True(manager.UpdateFrameInfo(0));
+            Assert.True(manager.WriteSliderIndexFrame(2));
+            byte[] third = pictures.Take(manager).Single();
+
+            // A recording only on the camera is fetched and analysed again before each step.
+            Assert.True(manager.WriteNextFrame());
+            pictures.Take(manager);
+            Assert.True(manager.WriteNextFrame());
+            pictures.Take(manager);
+            Assert.True(manager.AnalyzeData(clip, "R0000000001"));
+            Assert.True(manager.WriteNextFrame());
+            Assert.Equal(third, pictures.Take(manager).Single());
+            Assert.Equal(3, manager.DisplayedFrameCount);
+
+            Assert.True(manager.AnalyzeData(clip, "R0000000002"));
+            Assert.Equal(0, manager.DisplayedFrameCount);
+        }
+
+        [Fact]
         public void FrameTableMapsSliderToClipsAndFreeTime()
         {
             byte[] clip = ReadData("H264Clip.mov");

@@ -309,9 +309,10 @@ namespace Selnevel.RecordedVideoUtility
             }
 
             // Both menu items stay disabled while the login overlay is shown. LoginWindowClosed
-            // re-enables them.
+            // re-enables them. The panel stays disabled until a connect, as after Disconnect.
             this.Control_MenuItem_Connect.IsEnabled = false;
             this.Control_MenuItem_Disconnect.IsEnabled = false;
+            this.Control_StackPanel_Root.IsEnabled = false;
             this.Control_UserControl_LoginControl.Open();
         }
 

@@ -4,12 +4,12 @@ using System.Globalization;
 namespace Selnevel.RecordedVideoUtility.Tool
 {
     /// <summary>
-    /// Camera time strings to DateTime, and the display form of a time.
+    /// カメラの時刻文字列から DateTime への変換と、時刻の表示形式
     /// </summary>
     public static class DateTimeUtility
     {
         /// <summary>
-        /// Parses "yyyyMMddHHmmss"; throws on other text.
+        /// "yyyyMMddHHmmss" 形式の文字列を解析する。それ以外の文字列では例外になる
         /// </summary>
         public static DateTime Parse(string dateTime)
         {
@@ -17,7 +17,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Parses a "yyyyMMdd" date and a "HHmmss" time; throws on other text.
+        /// "yyyyMMdd" 形式の日付と "HHmmss" 形式の時刻を解析する。それ以外の文字列では例外になる
         /// </summary>
         public static DateTime Parse(string date, string time)
         {
@@ -25,7 +25,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Date and time as shown to the user (current culture).
+        /// ユーザーに表示する日時の文字列 (現在のカルチャ)
         /// </summary>
         public static string GetDateTimeString(this DateTime dateTime)
         {

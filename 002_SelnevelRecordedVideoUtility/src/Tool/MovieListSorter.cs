@@ -7,7 +7,7 @@ using Selnevel.RecordedVideoUtility.Data;
 namespace Selnevel.RecordedVideoUtility.Tool
 {
     /// <summary>
-    /// Orders list rows by one column, rows equal in that column by recording start.
+    /// 一覧の行を1つの列で並べ替える。その列の値が等しい行は録画開始日時の順にする
     /// </summary>
     public class MovieListSorter : IComparer<IndexData>
     {
@@ -23,12 +23,23 @@ namespace Selnevel.RecordedVideoUtility.Tool
         private readonly MovieListViewColumn.ColumnDataType type;
         private readonly SortDirection direction;
 
+        /// <summary>
+        /// 並べ替える列と方向を指定して初期化する
+        /// </summary>
+        /// <param name="type">並べ替える列</param>
+        /// <param name="direction">ソート方向</param>
         public MovieListSorter(MovieListViewColumn.ColumnDataType type, SortDirection direction)
         {
             this.type = type;
             this.direction = direction;
         }
 
+        /// <summary>
+        /// 列の値で比較し、等しければ録画開始日時で比較する。降順の場合は結果を逆にする
+        /// </summary>
+        /// <param name="x">比較する行</param>
+        /// <param name="y">比較する行</param>
+        /// <returns>x が前なら負、y が前なら正、同じなら0</returns>
         public int Compare(IndexData x, IndexData y)
         {
             int result = 0;

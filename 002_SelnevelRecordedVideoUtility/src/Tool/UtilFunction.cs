@@ -11,17 +11,17 @@ using Selnevel.RecordedVideoUtility.Data;
 namespace Selnevel.RecordedVideoUtility.Tool
 {
     /// <summary>
-    /// Helpers shared by the list, the download folder tree and the player.
+    /// 一覧、ダウンロードフォルダの構成、プレーヤーで共通に使う関数
     /// </summary>
     public static class UtilFunction
     {
         /// <summary>
-        /// Hardware IDs (s.hardware.id of info.cgi) of the supported camera models.
+        /// 対応するカメラ機種のハードウェアID (info.cgi の s.hardware.id)
         /// </summary>
         static readonly List<string> SUPPORT_HWID_LIST = new List<string> { "3A01", "3A02", "3A03", "3A04" };
 
         /// <summary>
-        /// true only when the value is set and true (check box states).
+        /// 値が設定されていて true の場合のみ true を返す (チェックボックスの状態)
         /// </summary>
         public static bool IsTrue(bool? value)
         {
@@ -29,7 +29,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Formats with the invariant culture, so the camera and the file names get Gregorian dates in ASCII digits.
+        /// インバリアントカルチャで書式化する (カメラとファイル名には ASCII 数字の西暦日付を使うため)
         /// </summary>
         public static string DateTimeToString(this DateTime dateTime, string format)
         {
@@ -37,7 +37,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Parses with the invariant culture, the counterpart of DateTimeToString.
+        /// インバリアントカルチャで解析する (DateTimeToString の逆)
         /// </summary>
         public static bool DateTimeTryParseExact(this string value, string format, DateTimeStyles style, out DateTime result)
         {
@@ -45,8 +45,8 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// The card time of a downloaded file: its ID is "stamp-HHmmss-cardID", the HHmmss field is joined to the
-        /// date of baseDate. MinValue when the ID has no time field.
+        /// ダウンロードしたファイルのカード上の時刻。ID は "stamp-HHmmss-cardID" で、HHmmss の部分を baseDate の
+        /// 日付と結合する。ID に時刻の部分が無い場合は MinValue
         /// </summary>
         public static DateTime GetEventTime(this string id, DateTime baseDate)
         {
@@ -60,9 +60,9 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// The folder of one list row below the host folder: "yyyyMMdd\HHmmss_HHmmss_offset_TYPE_CODEC"
-        /// (start date, start and end time in camera time, offset in hours). IndexManager.SetLocalIndexData and
-        /// MainWindow.LoadLocal read it back.
+        /// ホストフォルダの下の、一覧の1行分のフォルダ: "yyyyMMdd\HHmmss_HHmmss_offset_TYPE_CODEC"
+        /// (開始日、カメラ時刻の開始・終了時刻、時間単位のオフセット)。IndexManager.SetLocalIndexData と
+        /// MainWindow.LoadLocal が読み戻す
         /// </summary>
         public static string GetMoiveFolderName(IndexData data)
         {
@@ -72,7 +72,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Record type part of the folder name (EVNT, MANL, UPLD, TIMR, STRM, ONVF).
+        /// フォルダ名の録画種別の部分 (EVNT, MANL, UPLD, TIMR, STRM, ONVF)
         /// </summary>
         public static string GetTypeFolderName(BaseMovieData.RecType type)
         {
@@ -80,7 +80,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Codec part of the folder name (JPEG, H264).
+        /// フォルダ名のコーデックの部分 (JPEG, H264)
         /// </summary>
         public static string GetCodecFolderName(BaseMovieData.CodecType codec)
         {
@@ -88,7 +88,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Names of downloaded files: "stamp-HHmmss-cardID.ext" (stamp: Format_Snapshot, 14 digits).
+        /// ダウンロードしたファイルの名前: "stamp-HHmmss-cardID.ext" (stamp: Format_Snapshot、14桁)
         /// </summary>
         public static Regex GetFileNameRegex(string extension)
         {
@@ -96,7 +96,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Whether the path is a rooted path with no invalid characters and fits in MAX_PATH.
+        /// 無効な文字を含まない絶対パスで、MAX_PATH に収まるかどうか
         /// </summary>
         public static bool IsValidFolder(string path)
         {
@@ -116,7 +116,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Whether the hardware ID belongs to a supported model; empty or unknown IDs are refused.
+        /// ハードウェアIDが対応機種のものかどうか。空や未知のIDは対応外
         /// </summary>
         public static bool IsSupportCamera(string hwid)
         {
@@ -124,7 +124,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Whether the text holds a surrogate pair character.
+        /// サロゲートペアの文字を含むかどうか
         /// </summary>
         public static bool IsSurrogatePairCharacters(string value)
         {
@@ -132,7 +132,7 @@ namespace Selnevel.RecordedVideoUtility.Tool
         }
 
         /// <summary>
-        /// Loads the image file fully into a new BitmapImage, so the file is not kept open. false on error.
+        /// 画像ファイルを新しい BitmapImage にすべて読み込む (ファイルを開いたままにしない)。エラーの場合は false
         /// </summary>
         public static bool LoadImage(string path, ref BitmapImage image)
         {

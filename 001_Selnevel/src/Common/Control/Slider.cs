@@ -1,4 +1,5 @@
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 
 namespace Selnevel.Common.Control
 {
@@ -16,6 +17,15 @@ namespace Selnevel.Common.Control
         {
             IsThumbDragging = true;
             base.OnThumbDragStarted(e);
+        }
+
+        /// <summary>
+        /// 左ボタンを離したらドラッグ終了 (つまみのドラッグ完了より前に、スライダーの PreviewMouseLeftButtonUp で読まれるため)
+        /// </summary>
+        protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            IsThumbDragging = false;
+            base.OnPreviewMouseLeftButtonUp(e);
         }
 
         protected override void OnThumbDragCompleted(DragCompletedEventArgs e)

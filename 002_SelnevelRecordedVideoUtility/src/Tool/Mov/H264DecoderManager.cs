@@ -178,7 +178,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
         /// </summary>
         /// <param name="data">動画ファイル (.mov) のデータ</param>
         /// <param name="imageId">動画のID</param>
-        /// <returns>解析できたかどうか (失敗時は前の動画のまま)</returns>
+        /// <returns>解析できたかどうか (失敗時は前の動画のまま)。同じIDの動画なら表示済みのフレーム数を保つ</returns>
         public bool AnalyzeData(byte[] data, string imageId)
         {
             using (H264DataExtractor extractor = new H264DataExtractor())
@@ -218,8 +218,12 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
                     frames[i].Dispose();
                 }
 
+                // The clip already loaded, analysed again, keeps its position; a new clip starts at 0.
+                if (!IsLoaded(imageId))
+                {
+                    this.DisplayedFrameCount = 0;
+                }
                 this.movData = mov;
-                this.DisplayedFrameCount = 0;
                 return true;
             }
         }
