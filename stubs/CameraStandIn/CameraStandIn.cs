@@ -2,7 +2,7 @@
 // device: it answers the requests the program sends (see README) from a recordings folder and its
 // own state (sessions, the exmem lock, card present / write-protected, hardware ID, GMT offset).
 // Recordings are one file each, named <ID>_<yyyyMMddHHmmss GMT>.jpg|.mov, ID = U/E/M/T/O (card
-// types upload/event/manual/timer/ONVIF) or R (internal memory) + 10 digits.
+// types upload/event/manual/timer/ONVIF) or R (internal memory, .jpg only) + 10 digits.
 // Requests are dispatched by path through Handlers; add a handler there for a new request.
 using System;
 using System.Collections.Generic;
@@ -217,7 +217,7 @@ namespace Selnevel.Stubs
                 string ext = Path.GetExtension(path).ToLowerInvariant();
                 DateTime date;
                 if (name.Length == 2 && name[0].Length == 11 && "UEMTOR".IndexOf(name[0][0]) >= 0 && name[0].Substring(1).All(char.IsDigit)
-                    && (ext == ".jpg" || ext == ".mov")
+                    && (ext == ".jpg" || ext == ".mov" && name[0][0] != 'R')
                     && DateTime.TryParseExact(name[1], DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 {
                     list.Add(new Recording { ID = name[0], Date = date, Path = path });
@@ -352,7 +352,7 @@ namespace Selnevel.Stubs
                 {
                     Text(context, "result=308");
                 }
-                else if (targets.Count == 0)
+                else if (targets.Count == 0 && query["type"] != "date")
                 {
                     Text(context, "result=321");
                 }
