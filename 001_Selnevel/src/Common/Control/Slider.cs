@@ -20,7 +20,7 @@ namespace Selnevel.Common.Control
         }
 
         /// <summary>
-        /// 左ボタンを離したらドラッグ終了 (つまみのドラッグ完了より前に、スライダーの PreviewMouseLeftButtonUp で読まれるため)
+        /// 左ボタンを離した時点でドラッグ終了とする (つまみのドラッグ完了は、スライダーの PreviewMouseLeftButtonUp の処理より後に通知されるため)
         /// </summary>
         protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
         {
