@@ -108,7 +108,7 @@ namespace Selnevel.Common.Control
             set
             {
                 // Focus is Hidden, not Collapsed, so it keeps its layout space. Later values with
-                // SupportFocus do not make it visible again.
+                // SupportFocus make it visible again.
                 if ((value & CameraType.SupportFocus) == 0)
                 {
                     // フォーカスコントロールが存在しない場合は調整画面の最小大きさも小さくする
@@ -118,6 +118,7 @@ namespace Selnevel.Common.Control
                 else
                 {
                     this.MinHeight = (double)this.FindResource("CMN_MinHeight_AdminControl");
+                    this.Control_CommonControl_FocusControl.Visibility = Visibility.Visible;
                 }
             }
         }
