@@ -448,6 +448,8 @@ namespace Selnevel.Common.Control
                     }
                 };
 
+                Size prevSize = new Size(this.PanCtrlWidth, this.TiltCtrlHeight);
+
                 // 地図とカメラ映像の画面の大きさを変更
                 this.PanCtrlWidth = size.Width;
                 this.TiltCtrlHeight = size.Height;
@@ -459,7 +461,17 @@ namespace Selnevel.Common.Control
                 }
 
                 // 解像度を変更して開き直し
-                this.ChangeSession(sessionParam);
+                if (!this.ChangeSession(sessionParam))
+                {
+                    // Not accepted: restore the previous size and allow switching again.
+                    this.PanCtrlWidth = prevSize.Width;
+                    this.TiltCtrlHeight = prevSize.Height;
+                    if (this.ScreenResize != null)
+                    {
+                        this.ScreenResize((int)prevSize.Width, (int)prevSize.Height);
+                    }
+                    this.Control_Button_ScreenResize.IsEnabled = true;
+                }
             }
         }
 
