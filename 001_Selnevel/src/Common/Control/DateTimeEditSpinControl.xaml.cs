@@ -851,7 +851,7 @@ namespace Selnevel.Common.Control {
 				if (IsNumber(textbox.Text)) {
 
 					int temp = 0;
-					int.TryParse(
+					TryParseDigits(
 						textbox.Text, out temp);
 
 					// 上キーの処理 + ボタンと同じ
@@ -916,10 +916,8 @@ namespace Selnevel.Common.Control {
 
 			if (textbox != null) {
 				// 数値かどうか
-				if (IsNumber(textbox.Text)) {
-					int temp = 0;
-					int.TryParse(
-						textbox.Text, out temp);
+				int temp = 0;
+				if (IsNumber(textbox.Text) && TryParseDigits(textbox.Text, out temp)) {
 
 					// 年
 					if (textbox.Equals(this.Control_TextBox_Year)) {
@@ -984,8 +982,8 @@ namespace Selnevel.Common.Control {
 			// in the callers.
 			if (!string.IsNullOrEmpty(strNum)) {
 				for (int count = 0; count < strNum.Length; count++) {
-					// Char.IsNumber also accepts non-ASCII digits and other numeric characters,
-					// and int.TryParse may reject some of those, leaving temp at 0 in the callers.
+					// Char.IsNumber also accepts non-ASCII digits and other numeric characters;
+					// the arrow-key and focus-loss handlers read them with TryParseDigits.
 					if (!Char.IsNumber(strNum, count)) {
 						return false;
 					}
@@ -994,6 +992,21 @@ namespace Selnevel.Common.Control {
 			}
 
 			return false;
+		}
+
+		/// <summary>
+		/// 10進数字（全角を含む）の文字列を数値に変換する。
+		/// </summary>
+		private static bool TryParseDigits(string text, out int value) {
+			value = 0;
+			foreach (char c in text) {
+				int digit = (int)Char.GetNumericValue(c);
+				if (!Char.IsDigit(c) || digit < 0 || value > (int.MaxValue - digit) / 10) {
+					return false;
+				}
+				value = value * 10 + digit;
+			}
+			return true;
 		}
 
 		/// <summary>
