@@ -150,7 +150,7 @@ namespace Selnevel.Common.Control
                                 // The fallback depends on the Auto button's visibility. A focus
                                 // list handled earlier in this same pass has already updated it,
                                 // because the list comes before the focus value.
-                                currentFocusMode = Control_RadioButton_Auto.Visibility == Visibility.Visible ? ControlCameraParameter.FocusMode.auto : ControlCameraParameter.FocusMode.manual;
+                                currentFocusMode = (Visibility)Dispatcher.Invoke(new Func<Visibility>(() => Control_RadioButton_Auto.Visibility)) == Visibility.Visible ? ControlCameraParameter.FocusMode.auto : ControlCameraParameter.FocusMode.manual;
                             }
                             
                             isSetContrlStatus = true;
@@ -286,9 +286,9 @@ namespace Selnevel.Common.Control
         /// <param name="e">発生したイベント データ</param>
         private void Control_Button_MFControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (sender is Button)
+            if (sender is Button && (e.Key == Key.Space || e.Key == Key.Enter))
             {
-                // Key presses start movement the same way as the mouse. Click then sends stop, so
+                // Space and Enter start movement the same way as the mouse. Click then sends stop, so
                 // a key press gives press-then-stop behaviour.
                 DoControlMF((ControlCameraParameter.FocusMode)Enum.Parse(typeof(ControlCameraParameter.FocusMode), ((Button)sender).Uid, true));
             }
