@@ -343,7 +343,9 @@ namespace Selnevel.Common.Control
                 Control_CommonControl_PortNumber.IsEnabled = !(bool)isFailedAuthAdminTool;
                 if (Control_CheckBox_IsUseSSL.Visibility != Visibility.Collapsed)
                 {
+                    var portText = Control_CommonControl_PortNumber.Text;
                     Control_CheckBox_IsUseSSL.IsChecked = connectionData.ConnectType == ConnectionData.ConnectionType.SSL;
+                    Control_CommonControl_PortNumber.Text = portText;
                     Control_CheckBox_IsUseSSL.IsEnabled = !(bool)isFailedAuthAdminTool;
                 }
                 #endregion
