@@ -297,12 +297,12 @@ namespace Selnevel.Common.Control
             // The image is added after the guide lines, so it draws over them.
             this.Control_Grid_ClipCtrl.Children.Add(this.Control_Image_ImageCtrl);
 
-            // Content that cannot take children is wrapped in a new Grid that keeps the old
+            // Content that is not a Panel is wrapped in a new Grid that keeps the old
             // content as its child. Null content gives an empty Grid. The clip grid then goes in
             // at index 0, behind the existing content.
-            if (this.Content == null || !(this.Content is IAddChild))
+            if (this.Content == null || !(this.Content is Panel))
             {
-                //不是IAddChild对象，则创建网格作为child，使用原有控件作为child的孩子
+                //不是Panel对象，则创建网格作为child，使用原有控件作为child的孩子
                 UIElement content = this.Content as UIElement;
                 this.Content = new Grid();
 
@@ -690,8 +690,8 @@ namespace Selnevel.Common.Control
                         Control_Image_ImageCtrl.Width = this.Width;
                         Control_Grid_ClipCtrl.Width = this.Width;
                         Control_Grid_ClipCtrl.Clip = new RectangleGeometry(this.clipCtrlRect);
-                        // isSizeCut is set before cropping, so the crop is applied at most once.
-                        // Nothing in this class clears the flag.
+                        // isSizeCut is set before cropping, so the crop is applied at most once per picture.
+                        // SetPanoramaImage clears the flag when a new picture arrives.
                         if (this.panoramaBmp != null && !this.isSizeCut)
                         {
                             this.isSizeCut = true;
@@ -795,6 +795,7 @@ namespace Selnevel.Common.Control
             }
             //清空上次的数据
             this.panoramaBmp = null;
+            this.isSizeCut = false;
             //不为空的场合设置全景图
             if (panoramaImageData != null)
             {
@@ -815,6 +816,9 @@ namespace Selnevel.Common.Control
                             // Same side crop as in SetImageCtrlMarginAndSize: percent of the
                             // columns is removed from each side.
                             double percent = (panoramaRect.Left - panMin) / panMin / 2;
+
+                            if (percent < 0)
+                                percent = 0;
 
                             BitmapImage bmpimgSmall = new BitmapImage();
                             bmpimgSmall.BeginInit();
