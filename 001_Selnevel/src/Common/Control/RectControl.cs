@@ -57,12 +57,12 @@ namespace Selnevel.Common.Control
         /// <summary>
         /// 矩形(フォーカス線)
         /// </summary>
-        protected Rectangle drawRect;
+        protected Rectangle drawRect = new Rectangle() { Width = 0, Height = 0 };
 
         /// <summary>
         /// 矩形(非フォーカス線)
         /// </summary>
-        protected Rectangle drawRectBase;
+        protected Rectangle drawRectBase = new Rectangle() { Width = 0, Height = 0, Stroke = new SolidColorBrush(Colors.Black) };
 
         /// <summary>
         /// 描画用Grid
@@ -509,14 +509,7 @@ namespace Selnevel.Common.Control
         /// <param name="e">引数</param>
         protected virtual void UserControl_Initialized(object sender, EventArgs e)
         {
-            this.drawRect = new Rectangle();
-            this.drawRect.Width = 0;
-            this.drawRect.Height = 0;
-
-            this.drawRectBase = new Rectangle();
-            this.drawRectBase.Width = 0;
-            this.drawRectBase.Height = 0;
-            this.drawRectBase.Stroke = new SolidColorBrush(Colors.Black);
+            // Both rectangles are made with their fields, so the size setters work before this runs.
             this.IsShowOutsideLine = false;
 
             this.drawRects = new Grid();
@@ -964,13 +957,13 @@ namespace Selnevel.Common.Control
         /// <param name="isChangeMouseCapture">マウスキャプチャをこのコントロールに(true)/解除(false)する</param>
         protected virtual void SetDragState(bool isDrag, bool isChangeMouseCapture)
         {
+            this.isDragging = isDrag;
+
             if (isChangeMouseCapture)
             {
                 // Capture keeps mouse moves coming during a drag even off the control.
                 Mouse.Capture(isDrag ? (IInputElement)this : null);
             }
-
-            this.isDragging = isDrag;
 
             // ドラッグ状態
             this.downPoint = isDrag ? this.overPoint : new Point(double.NaN, double.NaN);
@@ -1110,7 +1103,10 @@ namespace Selnevel.Common.Control
         {
             // Capture is already gone here, so it is not released again; this also ends the drag
             // when capture is taken elsewhere.
-            this.SetDragState(false, false);
+            if (this.isDragging)
+            {
+                this.SetDragState(false, false);
+            }
         }
 
         #endregion
