@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Selnevel.Common.Tools;
 using Xunit;
 
@@ -53,15 +54,22 @@ namespace Selnevel.Tests
         }
 
         [Fact]
-        public void GetSPSPPSReturnsTheAvcCParameterSets()
+        public async Task GetSPSPPSReturnsTheAvcCParameterSets()
         {
-            using (var extractor = new H264DataExtractor())
+            // The other copies' avcC sizes read 103 and 104 (00 00 00 67, 00 00 00 68), as longer
+            // sets give, so the scan meets 0x67 or 0x68 after two zero bytes before the sets.
+            foreach (byte[] data in new[] { Clip, WithAvcCSize(0x67), WithAvcCSize(0x68) })
             {
-                Assert.True(extractor.AnalyzeMoov(Clip));
-                byte[] sps, pps;
-                Assert.True(extractor.GetSPSPPS(out sps, out pps));
-                Assert.Equal("6742c00ad9047b011000000300100000030140f1226480", Hex(sps));
-                Assert.Equal("68cb83cb20", Hex(pps));
+                using (var extractor = new H264DataExtractor())
+                {
+                    Assert.True(extractor.AnalyzeMoov(data));
+                    byte[] sps = null, pps = null;
+                    Task<bool> scan = Task.Run(() => extractor.GetSPSPPS(out sps, out pps));
+                    Assert.Same(scan, await Task.WhenAny(scan, Task.Delay(10000)));
+                    Assert.True(await scan);
+                    Assert.Equal("6742c00ad9047b011000000300100000030140f1226480", Hex(sps));
+                    Assert.Equal("68cb83cb20", Hex(pps));
+                }
             }
         }
 
@@ -126,6 +134,13 @@ namespace Selnevel.Tests
                 Assert.True(extractor.IsMdat(mdat));
                 Assert.False(extractor.IsMdat(moof));
             }
+        }
+
+        private static byte[] WithAvcCSize(byte size)
+        {
+            byte[] data = (byte[])Clip.Clone();
+            data[IndexOf(data, "avcC") - 1] = size;
+            return data;
         }
 
         private static byte[] Box(string type, params byte[][] payloads)

@@ -310,7 +310,7 @@ namespace Selnevel.Common.Tools
                                     Array.Copy(codecInformations, position, sps, 0, sps.Length);
                                     // The position jumps to the last byte of the parameter set,
                                     // and the loop's increment then moves past it.
-                                    position += (uint)(sps.Length - 1);
+                                    position += (uint)Math.Max(sps.Length - 1, 0);
                                 }
                                 else
                                 {
@@ -323,7 +323,7 @@ namespace Selnevel.Common.Tools
                                 if (position + pps.Length <= codecInformations.Length)
                                 {
                                     Array.Copy(codecInformations, position, pps, 0, pps.Length);
-                                    position += (uint)(pps.Length - 1);
+                                    position += (uint)Math.Max(pps.Length - 1, 0);
                                 }
                                 else
                                 {
@@ -331,8 +331,9 @@ namespace Selnevel.Common.Tools
                                 }
                             }
                             // The method returns as soon as both sets have been found; later sets
-                            // are ignored.
-                            if (sps != null && pps != null)
+                            // are ignored. An empty set, read where a box size ends in a header
+                            // byte, does not count.
+                            if (sps != null && sps.Length > 0 && pps != null && pps.Length > 0)
                             {
                                 return true;
                             }
@@ -381,7 +382,7 @@ namespace Selnevel.Common.Tools
                                 if (position + sps.Length <= codecInformations.Length)
                                 {
                                     Array.Copy(codecInformations, position, sps, 0, sps.Length);
-                                    position += (uint)(sps.Length - 1);
+                                    position += (uint)Math.Max(sps.Length - 1, 0);
                                 }
                                 else
                                 {
@@ -394,14 +395,14 @@ namespace Selnevel.Common.Tools
                                 if (position + pps.Length <= codecInformations.Length)
                                 {
                                     Array.Copy(codecInformations, position, pps, 0, pps.Length);
-                                    position += (uint)(pps.Length - 1);
+                                    position += (uint)Math.Max(pps.Length - 1, 0);
                                 }
                                 else
                                 {
                                     return false;
                                 }
                             }
-                            if (sps != null && pps != null)
+                            if (sps != null && sps.Length > 0 && pps != null && pps.Length > 0)
                             {
                                 return true;
                             }
@@ -450,7 +451,7 @@ namespace Selnevel.Common.Tools
                                 if (position + vps.Length <= codecInformations.Length)
                                 {
                                     Array.Copy(codecInformations, position, vps, 0, vps.Length);
-                                    position += (uint)(vps.Length - 1);
+                                    position += (uint)Math.Max(vps.Length - 1, 0);
                                 }
                                 else
                                 {
@@ -463,7 +464,7 @@ namespace Selnevel.Common.Tools
                                 if (position + sps.Length <= codecInformations.Length)
                                 {
                                     Array.Copy(codecInformations, position, sps, 0, sps.Length);
-                                    position += (uint)(sps.Length - 1);
+                                    position += (uint)Math.Max(sps.Length - 1, 0);
                                 }
                                 else
                                 {
@@ -476,7 +477,7 @@ namespace Selnevel.Common.Tools
                                 if (position + pps.Length <= codecInformations.Length)
                                 {
                                     Array.Copy(codecInformations, position, pps, 0, pps.Length);
-                                    position += (uint)(pps.Length - 1);
+                                    position += (uint)Math.Max(pps.Length - 1, 0);
                                 }
                                 else
                                 {
@@ -484,7 +485,7 @@ namespace Selnevel.Common.Tools
                                 }
                             }
                             // All three sets must be found before the method succeeds.
-                            if (vps != null && sps != null && pps != null)
+                            if (vps != null && vps.Length > 0 && sps != null && sps.Length > 0 && pps != null && pps.Length > 0)
                             {
                                 return true;
                             }
