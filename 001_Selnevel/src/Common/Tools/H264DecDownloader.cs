@@ -173,7 +173,7 @@ namespace Selnevel.Common.Tools
                         return;
                     }
 
-                    FileSystemAccessRule rule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, AccessControlType.Allow);
+                    FileSystemAccessRule rule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.ReadAndExecute, AccessControlType.Allow);
                     FileSecurity security = new FileSecurity();
                     security.AddAccessRule(rule);
 
@@ -217,7 +217,7 @@ namespace Selnevel.Common.Tools
 
             if (DownloadCompleted != null)
             {
-                DownloadCompleted((DownloadResult)e.Result);
+                DownloadCompleted(e.Error != null ? DownloadResult.OtherError : (DownloadResult)e.Result);
             }
         }
 
