@@ -137,8 +137,8 @@ namespace Selnevel.Common.Tools
                 }
                 if (angleList[startIndex] < baseAngle)
                 {
-                    result = zoomTimeSpeedList[startIndex - 1] + ((zoomTimeSpeedList[startIndex] - zoomTimeSpeedList[startIndex - 1]) * (baseAngle - angleList[startIndex - 1]))
-                        / (angleList[startIndex] - angleList[startIndex - 1]);
+                    result = (zoomTimeSpeedList[startIndex - 1] * (baseAngle - angleList[startIndex]))
+                        / (angleList[startIndex - 1] - angleList[startIndex]);
                     break;
                 }
             }
