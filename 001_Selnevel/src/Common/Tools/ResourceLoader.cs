@@ -154,6 +154,10 @@ namespace Selnevel.Common.Tools
                         foreach (string val in resNames)
                         {
                             //"×××.baml"や拡張子がない場合が存在するので、".resource"で再度絞り込みを行う必要有り
+                            if (!val.EndsWith(".resources", StringComparison.OrdinalIgnoreCase))
+                            {
+                                continue;
+                            }
                             IDictionary<string, object> resDic = GetResDic(asm, val);
                             foreach (KeyValuePair<string, object> dicItem in resDic)
                             {
