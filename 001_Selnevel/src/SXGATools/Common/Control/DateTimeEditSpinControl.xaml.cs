@@ -563,8 +563,8 @@ namespace Selnevel.SXGATools.Common.Control
                 if (IsNumber(txtBox.Text))
                 {
                     int v = 0;
-                    // IsNumber has already passed, so the result of TryParse is not checked here.
-                    int.TryParse(txtBox.Text, out v);
+                    // IsNumber has already passed, so the result of TryParseDigits is not checked here.
+                    TryParseDigits(txtBox.Text, out v);
                     if (key == Key.Up)
                     {
                         // The box is identified by reference, so each part gets its own range.
@@ -628,7 +628,7 @@ namespace Selnevel.SXGATools.Common.Control
                 if (IsNumber(txtBox.Text))
                 {
                     int v = 0;
-                    int.TryParse(txtBox.Text, out v);
+                    TryParseDigits(txtBox.Text, out v);
                     if (txtBox.Equals(this.txtMonth))
                     {
                         txtBox.Text = FormatDateToString(v, true);
@@ -672,6 +672,36 @@ namespace Selnevel.SXGATools.Common.Control
             {
                 return false;
             }
+            return true;
+        }
+
+        /// <summary>
+        /// Parse a string of decimal digits of any script, such as full-width digits.
+        /// </summary>
+        /// <param name="text">The string</param>
+        /// <param name="value">Parsed value, or 0 when parsing fails</param>
+        /// <returns>True if every character is a decimal digit and the value fits in an int</returns>
+        private static bool TryParseDigits(string text, out int value)
+        {
+            long result = 0;
+            value = 0;
+            if (string.IsNullOrEmpty(text))
+            {
+                return false;
+            }
+            foreach (char c in text)
+            {
+                if (!Char.IsDigit(c))
+                {
+                    return false;
+                }
+                result = result * 10 + (long)Char.GetNumericValue(c);
+                if (result > int.MaxValue)
+                {
+                    return false;
+                }
+            }
+            value = (int)result;
             return true;
         }
 
