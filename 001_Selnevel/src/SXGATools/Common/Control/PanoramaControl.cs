@@ -176,7 +176,7 @@ namespace Selnevel.SXGATools.Common.Control
             Control_Grid_ClipCtrl.Children.Add(this.Control_Image_ImageCtrl);
 
             // 添加全景图ctrl
-            if (this.Content == null || !(this.Content is IAddChild))
+            if (this.Content == null || !(this.Content is Panel))
             {
                 // Any existing content that is not a panel is wrapped in a Grid so the clip grid
                 // can be slotted in underneath it.
