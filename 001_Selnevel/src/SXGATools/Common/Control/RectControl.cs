@@ -47,7 +47,7 @@ namespace Selnevel.SXGATools.Common.Control
         /// </summary>
         protected FrameworkElement owner;
         //描画図形
-        protected Rectangle drawRect;
+        protected Rectangle drawRect = new Rectangle() { Width = 0, Height = 0 };
         //マウスが動く前のカーソル
         protected Cursor defaultCursor;
         //ドラッグ中を表す値
@@ -324,15 +324,18 @@ namespace Selnevel.SXGATools.Common.Control
             }
         }
         /// <summary>
-        /// The Rectangle has to be made here, before any size setter runs, because every size
-        /// property reads drawRect.
+        /// The Rectangle is made with the field, before any size setter runs, because every size
+        /// property reads drawRect; here it is only created if still missing.
         /// </summary>
         protected virtual void UserControl_Initialized(Object sender, EventArgs e)
         {
             //Rectangleを選択領域の大きさ(大きさ0を前提に)。
-            drawRect = new Rectangle();
-            drawRect.Width = 0;
-            drawRect.Height = 0;
+            if (drawRect == null)
+            {
+                drawRect = new Rectangle();
+                drawRect.Width = 0;
+                drawRect.Height = 0;
+            }
             //コンテンツがパネルでなければパネルに包む。
             if (this.Content == null || !(this.Content is Panel))
             {
