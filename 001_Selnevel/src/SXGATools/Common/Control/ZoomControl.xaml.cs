@@ -171,6 +171,12 @@ namespace Selnevel.Common.Control
 
                         if (propValue != null && propValue is double)
                         {
+                            // Restores the real camera minimum before the range is recomputed.
+                            if (Control_ContentControl_DigitalZoomBoundary.Visibility == Visibility.Visible)
+                            {
+                                this.Control_Slider_ZoomControl.Minimum = realZoomMinimum;
+                            }
+
                             // Mirrors the PTZMinimum case: the minimum is lowered first so that
                             // the new maximum is not coerced.
                             if ((double)propValue < this.Control_Slider_ZoomControl.Minimum)
@@ -230,9 +236,9 @@ namespace Selnevel.Common.Control
 
         private void SetDigitalZoom()
         {
-            // Needs a non-empty range, a non-zero boundary above the slider minimum and different
-            // from the maximum. Otherwise the digital mapping is cleared.
-            if (Control_Slider_ZoomControl.Minimum != Control_Slider_ZoomControl.Maximum && DigitalZoomBoundary != 0 && Control_Slider_ZoomControl.Minimum < DigitalZoomBoundary && Control_Slider_ZoomControl.Maximum != DigitalZoomBoundary)
+            // Needs a non-empty range, a non-zero boundary above the slider minimum and below
+            // the maximum. Otherwise the digital mapping is cleared.
+            if (Control_Slider_ZoomControl.Minimum != Control_Slider_ZoomControl.Maximum && DigitalZoomBoundary != 0 && Control_Slider_ZoomControl.Minimum < DigitalZoomBoundary && Control_Slider_ZoomControl.Maximum > DigitalZoomBoundary)
             {
                 // 現在のズームコントロールの単位や最大値から「デジタルズーム終了位置」を計算
                 double temp = (Control_Slider_ZoomControl.Maximum - DigitalZoomBoundary) / 3;
