@@ -300,9 +300,9 @@ namespace Selnevel.Common.NetWork.AdminSet {
 				return adminSet.DoAdminSetSync(CloseParam, requestSetting);
             }
             else {			//非同期処理
-                // Close() also starts an asynchronous request, so the two overloads for false lead
-                // to the same call.
-                return Close();
+                // Close(requestSetting) also starts an asynchronous request, so false leads to
+                // the same call.
+                return Close(requestSetting);
             }
         }
 
@@ -354,7 +354,7 @@ namespace Selnevel.Common.NetWork.AdminSet {
 				return adminSet.DoAdminSetSync(SaveParam, requestSetting);
 			} else {		//非同期処理
 				// As with Close, false runs the asynchronous Save path.
-				return Save();
+				return Save(requestSetting);
 			}
         }
 
