@@ -399,15 +399,16 @@ namespace Selnevel.SXGATools.Common.NetWork
 						receiveBuff.Add(receiveByte[0]);
 					}
 				}
-				// The returned line always ends in LF, even at end of stream.
-				if (receiveByte[0] != '\n')
+				// A line cut off by the end of stream gets an LF added; a line read up to its LF
+				// is returned without it.
+				if (receiveBuff.Count > 0 && receiveByte[0] != '\n')
 				{
 					receiveBuff.Add((byte)'\n');
 				}
 
-				// A count of 1 means only the added LF, so a blank line and end of stream both
-				// return an empty string.
-				if (receiveBuff.Count > 1)
+				// An empty buffer means a blank line or end of stream, which both return an empty
+				// string.
+				if (receiveBuff.Count > 0)
 				{
 					return enc.GetString((byte[])receiveBuff.ToArray(typeof(byte)));
 				}
