@@ -185,6 +185,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                         GetSessionInfoCompleted(sessionInfo);
                     }
                 }
+                else
+                {
+                    throw new InvalidOperationException("Could not connect to the camera service.");
+                }
             }
             catch (Exception ex)
             {
@@ -237,8 +241,7 @@ namespace Selnevel.Common.NetWork.WVHttp
             //通信成功時
             if (OpenCompleted != null)
             {
-                // OpenCompleted also fires when Connect returned false, in which case
-                // GetSessionInfoCompleted never ran.
+                // When Connect returned false, the run ends through Except instead of OpenCompleted.
                 OpenCompleted();
             }
         }
