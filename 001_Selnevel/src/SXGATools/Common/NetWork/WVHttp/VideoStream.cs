@@ -201,6 +201,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                         throw new WebException("video.cgi read error", System.Net.WebExceptionStatus.ReceiveFailure);
                     }
                 }
+                else
+                {
+                    throw new WebException("video.cgi connect error", System.Net.WebExceptionStatus.ConnectFailure);
+                }
             }
             catch (Exception ex)
             {
@@ -253,7 +257,7 @@ namespace Selnevel.Common.NetWork.WVHttp
             //通信成功時
             if (VideoStreamCompleted != null)
             {
-                // This fires after a "--boundary--" line or when Connect returned false.
+                // This fires after a "--boundary--" line.
                 VideoStreamCompleted();
             }
         }
