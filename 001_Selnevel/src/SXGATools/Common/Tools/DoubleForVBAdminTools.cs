@@ -43,14 +43,19 @@ namespace Selnevel.Common.Tools
         {
             // With isUseFormat the result gets exactly two decimals: "1.5" becomes "1.50", "2"
             // becomes "2.00", "1.239" becomes "1.23", truncated rather than rounded. Exponent
-            // forms such as "1E-05" only get ".00" added.
+            // forms such as "1E-05" only get ".00" added; those with a fractional mantissa such as
+            // "1.5E-05" are left as they are.
             string str = d.ToString().Replace(",", ".");
 
             if (isUseFormat)
             {
                 //フォーマットを行う。
                 string[] dic = str.Split(new char[] { '.' });
-                if (dic.Length == 2)
+                if (dic.Length == 2 && dic[1].IndexOf('E') >= 0)
+                {
+                    //指数表記の仮数部はそのまま返す。
+                }
+                else if (dic.Length == 2)
                 {
                     switch (dic[1].Length)
                     {
