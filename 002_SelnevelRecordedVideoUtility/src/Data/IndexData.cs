@@ -282,7 +282,7 @@ namespace Selnevel.RecordedVideoUtility.Data
                 }
                 // Offset, codec, type, local state and count use Convert, which throws on
                 // non-numeric text, unlike the date and bool fields.
-                this.DateOffset = Convert.ToDouble(dataSpilt[2]);
+                this.DateOffset = Convert.ToDouble(dataSpilt[2], System.Globalization.CultureInfo.InvariantCulture);
                 this.Codec = (BaseMovieData.CodecType)Convert.ToInt32(dataSpilt[3]);
                 this.RecordType = (BaseMovieData.RecType)Convert.ToInt32(dataSpilt[4]);
                 bool existFlag = false;
@@ -323,7 +323,7 @@ namespace Selnevel.RecordedVideoUtility.Data
             // The field order and date format here must match the string constructor so a saved
             // line reads back the same.
             string data = string.Format("{0},{1},{2}", RecStartDate.DateTimeToString("yyyyMMddHHmmss"), RecLastDate.DateTimeToString("yyyyMMddHHmmss"),
-                DateOffset.ToString());
+                DateOffset.ToString(System.Globalization.CultureInfo.InvariantCulture));
             data = string.Format("{0},{1},{2}", data, Convert.ToString((int)Codec), Convert.ToString((int)RecordType));
             data = string.Format("{0},{1},{2}", data, SDCardExist.ToString(), Convert.ToString((int)LocalExist));
             data = string.Format("{0},{1}", data, SDCardImageNumber.ToString());
