@@ -26,7 +26,7 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
             ExFileParameter exFileParameter = new ExFileParameter();
             exFileParameter.idList = idList;
             int recordFileDataCount = 0;
-            return GetFile(codecType, exFileParameter, ref recordFileDataList, null, ref recordFileDataCount, requestSetting, worker);
+            return GetFile(codecType, exFileParameter, ref recordFileDataList, getRecordedFileData, ref recordFileDataCount, requestSetting, worker);
         }
 
         public bool GetFile(BaseMovieData.CodecType codecType, ExFileParameter.ExFileType type, DateTime fromDate, DateTime toDate, string firstFileID, ref List<byte[]> recordFileDataList, GetRecordedFileDataDelegate getRecordedFileData, ref int recordedFileDataCount, RequestSettings requestSetting, BackgroundWorker worker = null)
