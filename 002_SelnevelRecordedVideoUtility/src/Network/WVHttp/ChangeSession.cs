@@ -36,6 +36,10 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                 {
                     ReadAll();
                 }
+                else
+                {
+                    return false;
+                }
             }
             catch (Exception ex)
             {
