@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Selnevel.Common.NetWork;
 using Selnevel.RecordedVideoUtility;
 using Selnevel.RecordedVideoUtility.Data;
@@ -105,7 +106,7 @@ namespace Selnevel.Tests
         }
 
         [Fact]
-        public void ListsFetchesAndDeletesRecordings()
+        public async Task ListsFetchesAndDeletesRecordings()
         {
             CameraCommunicator communicator = NewCommunicator();
             Assert.Equal(Exmem.ErrorCode.CODE_NORMAL, communicator.LockExMem());
@@ -142,6 +143,24 @@ namespace Selnevel.Tests
             Assert.True(communicator.DeleteFile(BaseMovieData.RecType.STRM, Gmt("20240105100000"), Gmt("20240105235959")));
             Assert.Equal(new[] { "E0000000004_20240105103017.mov", "M0000000005_20240105103015.jpg", "R0000000008_20240106100000.jpg" },
                 Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+
+            // a camera that sends the list as multipart and closes it without the closing boundary
+            Action<HttpListenerContext> exmem = camera.Handlers["/-wvhttp-01-/exmem.cgi"];
+            camera.Handlers["/-wvhttp-01-/exmem.cgi"] = context =>
+            {
+                if (context.Request.QueryString["command"] != "enum")
+                {
+                    exmem(context);
+                    return;
+                }
+                byte[] part = Encoding.ASCII.GetBytes("result=100\r\nR0000000008 JPEG 20240106100000 0\r\n");
+                CameraStandIn.Reply(context, 200, "multipart/x-mixed-replace;boundary=" + CameraStandIn.BOUNDARY,
+                    Encoding.ASCII.GetBytes("--" + CameraStandIn.BOUNDARY + "\r\nContent-Length: " + part.Length + "\r\n\r\n").Concat(part).ToArray());
+            };
+            Task<Exmem.ErrorCode> cut = Task.Run(() => communicator.GetFileListExMem(out exmemList));
+            Assert.Same(cut, await Task.WhenAny(cut, Task.Delay(10000)));
+            Assert.Equal(Exmem.ErrorCode.CODE_NORMAL, await cut);
+            Assert.Equal(new[] { "R0000000008 JPEG 20240106100000 0" }, exmemList);
             communicator.UnlockExMem();
         }
 

@@ -261,6 +261,11 @@ namespace Selnevel.Common.NetWork
             return httpWebResponse == null ? string.Empty : httpWebResponse.GetResponseHeader(headerName);
         }
 
+        /// <summary>
+        /// Whether the last ReadLine reached the end of the response.
+        /// </summary>
+        protected bool IsEndOfStream { get; private set; }
+
         protected string ReadLine()
         {
             if (responseStream != null)
@@ -275,6 +280,7 @@ namespace Selnevel.Common.NetWork
                         Array.Resize(ref readBuffer, readBuffer.Length + READING_SIZE_IN_BYTES);
                     }
                 } while (read > 0 && readBuffer[total - 1] != Convert.ToByte('\n'));
+                IsEndOfStream = read == 0;
 
                 if (total > 0)
                 {

@@ -236,7 +236,13 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                             // Reset for each part: the first line of every part is a status line,
                             // not a file name.
                             bool status = false;
-                            if (string.IsNullOrEmpty(line = ReadLine()))
+                            // ReadLine gives an empty line at the end of the response, so a
+                            // stream closed without its closing boundary ends here.
+                            if ((line = ReadLine()).Length == 0 && IsEndOfStream)
+                            {
+                                break;
+                            }
+                            else if (line.Length == 0)
                             {
                                 continue;
                             }
