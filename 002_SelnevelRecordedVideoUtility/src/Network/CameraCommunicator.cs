@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Threading;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.NetWork.CardCtrl;
+using Selnevel.Common.Tools;
 using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Network.AdminSet;
 using Selnevel.RecordedVideoUtility.Network.WVData;
@@ -368,8 +369,9 @@ namespace Selnevel.RecordedVideoUtility.Network
         {
             lock (lockObjects[0])
             {
-                // double.Parse uses the current culture and throws on text it cannot parse.
-                return double.Parse(adminSetManager.GetGMTOffset());
+                // The camera writes the offset with a period, whatever the PC's culture; text
+                // that cannot be parsed throws.
+                return DoubleForVBAdminTools.Parse(adminSetManager.GetGMTOffset());
             }
         }
 
