@@ -113,10 +113,13 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                                 break;
                             }
                             // Blank lines between parts are skipped. A stream that never sends the
-                            // closing boundary keeps this loop reading until the connection ends
-                            // or an exception is thrown.
+                            // closing boundary ends the loop when the connection ends.
                             if (string.IsNullOrEmpty(text2 = ReadLine()))
                             {
+                                if (IsEndOfStream)
+                                {
+                                    break;
+                                }
                                 continue;
                             }
                             if (text2.CompareTo("--" + text + "--") == 0)

@@ -58,10 +58,14 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                     while (worker == null || worker.CancellationPending == false)
                     {
                         // Blank lines between parts are skipped; this loop ends only on a
-                        // non-matching line, a part without a positive Content-Length, or
-                        // cancellation.
+                        // non-matching line, a part without a positive Content-Length,
+                        // cancellation or the end of the response.
                         if (string.IsNullOrEmpty(line = ReadLine()))
                         {
+                            if (IsEndOfStream)
+                            {
+                                break;
+                            }
                             continue;
                         }
                         else
