@@ -52,8 +52,8 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                 {
                     return false;
                 }
-                bool flag = true;
-                H264DataExtractor h264DataExtractor = null;
+                bool isKeepingFiles = true;
+                H264DataExtractor firstFileExtractor = null;
                 // For H264 with a first file ID, that file is fetched first so its start time can
                 // be used. Files in the range stream are skipped until one with the same start
                 // time arrives, which keeps the download from starting before the requested file.
@@ -78,14 +78,14 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                             {
                                 return false;
                             }
-                            h264DataExtractor = new H264DataExtractor();
-                            if (!h264DataExtractor.AnalyzeMoov(src))
+                            firstFileExtractor = new H264DataExtractor();
+                            if (!firstFileExtractor.AnalyzeMoov(src))
                             {
                                 return false;
                             }
                             // Skipping starts only if the first file was found. If Connect fails,
-                            // flag stays true and every file is kept.
-                            flag = false;
+                            // isKeepingFiles stays true and every file is kept.
+                            isKeepingFiles = false;
                         }
                     }
                     catch (Exception ex)
@@ -99,13 +99,13 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                 }
                 if (Connect(commandString, (requestSetting != null) ? requestSetting : new RequestSettings()))
                 {
-                    string responseHeader2 = GetResponseHeader("Content-Type");
-                    if (responseHeader2.StartsWith("multipart/x-mixed-replace", StringComparison.OrdinalIgnoreCase))
+                    string responseHeader = GetResponseHeader("Content-Type");
+                    if (responseHeader.StartsWith("multipart/x-mixed-replace", StringComparison.OrdinalIgnoreCase))
                     {
                         // Assumes the header has no space after the semicolon; otherwise the
                         // boundary keeps the prefix and no delimiter will match.
-                        string text = responseHeader2.Replace("multipart/x-mixed-replace;boundary=", string.Empty);
-                        string text2 = string.Empty;
+                        string boundary = responseHeader.Replace("multipart/x-mixed-replace;boundary=", string.Empty);
+                        string line = string.Empty;
                         while (true)
                         {
                             if (worker != null && worker.CancellationPending)
@@ -114,7 +114,7 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                             }
                             // Blank lines between parts are skipped. A stream that never sends the
                             // closing boundary ends the loop when the connection ends.
-                            if (string.IsNullOrEmpty(text2 = ReadLine()))
+                            if (string.IsNullOrEmpty(line = ReadLine()))
                             {
                                 if (IsEndOfStream)
                                 {
@@ -122,95 +122,95 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                                 }
                                 continue;
                             }
-                            if (text2.CompareTo("--" + text + "--") == 0)
+                            if (line.CompareTo("--" + boundary + "--") == 0)
                             {
                                 break;
                             }
-                            if (text2.CompareTo("--" + text) == 0)
+                            if (line.CompareTo("--" + boundary) == 0)
                             {
-                                string text3 = string.Empty;
+                                string partContentType = string.Empty;
                                 string contentLength = string.Empty;
-                                int num;
-                                while (!string.IsNullOrEmpty(text2 = ReadLine()))
+                                int partLength;
+                                while (!string.IsNullOrEmpty(line = ReadLine()))
                                 {
-                                    if (text2.StartsWith("Content-Type: ", StringComparison.OrdinalIgnoreCase))
+                                    if (line.StartsWith("Content-Type: ", StringComparison.OrdinalIgnoreCase))
                                     {
-                                        text3 = text2;
+                                        partContentType = line;
                                     }
-                                    else if (text2.StartsWith("Content-Length: ", StringComparison.OrdinalIgnoreCase))
+                                    else if (line.StartsWith("Content-Length: ", StringComparison.OrdinalIgnoreCase))
                                     {
-                                        contentLength = text2;
+                                        contentLength = line;
                                     }
                                 }
                                 // A part with the wrong type, or with a missing or non-positive
                                 // length, ends the stream without failing, so the files kept so
                                 // far are still returned as success.
-                                if (((!text3.EndsWith("image/jpeg", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.JPEG) && (!text3.EndsWith("application/octet_stream", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.H264)) || (num = GetContentLengthByMulchPart(contentLength)) <= 0)
+                                if (((!partContentType.EndsWith("image/jpeg", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.JPEG) && (!partContentType.EndsWith("application/octet_stream", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.H264)) || (partLength = GetContentLengthByMulchPart(contentLength)) <= 0)
                                 {
                                     break;
                                 }
-                                byte[] array = ReadByte(num);
+                                byte[] fileData = ReadByte(partLength);
                                 // A short read means a truncated part and fails the whole call.
-                                if (array == null || array.Length != num)
+                                if (fileData == null || fileData.Length != partLength)
                                 {
                                     return false;
                                 }
-                                if (!flag)
+                                if (!isKeepingFiles)
                                 {
-                                    H264DataExtractor h264DataExtractor2 = new H264DataExtractor();
-                                    if (!h264DataExtractor2.AnalyzeMoov(array))
+                                    H264DataExtractor partExtractor = new H264DataExtractor();
+                                    if (!partExtractor.AnalyzeMoov(fileData))
                                     {
                                         return false;
                                     }
-                                    // Once a match is found, flag stays true, so that file and all
-                                    // later ones are kept.
-                                    if (h264DataExtractor2.VideoStartTime == h264DataExtractor.VideoStartTime)
+                                    // Once a match is found, isKeepingFiles stays true, so that file
+                                    // and all later ones are kept.
+                                    if (partExtractor.VideoStartTime == firstFileExtractor.VideoStartTime)
                                     {
-                                        flag = true;
+                                        isKeepingFiles = true;
                                     }
                                 }
-                                if (flag)
+                                if (isKeepingFiles)
                                 {
                                     if (getRecordedFileData != null)
                                     {
-                                        getRecordedFileData(array);
+                                        getRecordedFileData(fileData);
                                     }
                                     else
                                     {
-                                        recordFileDataList.Add(array);
+                                        recordFileDataList.Add(fileData);
                                     }
                                     recordedFileDataCount++;
                                 }
-                                array = null;
+                                fileData = null;
                             }
                         }
                     }
                     else
                     {
-                        if ((!responseHeader2.Equals("image/jpeg", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.JPEG) && (!responseHeader2.Equals("application/octet_stream", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.H264))
+                        if ((!responseHeader.Equals("image/jpeg", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.JPEG) && (!responseHeader.Equals("application/octet_stream", StringComparison.OrdinalIgnoreCase) || codecType != BaseMovieData.CodecType.H264))
                         {
                             return false;
                         }
-                        byte[] array2 = ReadAll();
-                        if (array2 == null || array2.Length == 0)
+                        byte[] fileData = ReadAll();
+                        if (fileData == null || fileData.Length == 0)
                         {
                             return false;
                         }
                         if (getRecordedFileData != null)
                         {
-                            getRecordedFileData(array2);
+                            getRecordedFileData(fileData);
                         }
                         else
                         {
-                            recordFileDataList.Add(array2);
+                            recordFileDataList.Add(fileData);
                         }
                         recordedFileDataCount++;
                     }
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                throw ex2;
+                throw ex;
             }
             finally
             {
@@ -225,11 +225,11 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
         /// </summary>
         private int GetContentLengthByMulchPart(string contentLength)
         {
-            string text = "Content-Length: ";
-            if (contentLength.Length > text.Length && string.Compare(contentLength, 0, text, 0, text.Length) == 0)
+            string prefix = "Content-Length: ";
+            if (contentLength.Length > prefix.Length && string.Compare(contentLength, 0, prefix, 0, prefix.Length) == 0)
             {
                 int result = 0;
-                int.TryParse(contentLength.Replace(text, ""), out result);
+                int.TryParse(contentLength.Replace(prefix, ""), out result);
                 return result;
             }
             return -1;
@@ -250,27 +250,27 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
 
         private string GetCommandString(ExFileParameter parameter)
         {
-            string text = string.Empty;
+            string command = string.Empty;
             if (parameter != null)
             {
                 if (parameter.idList != null)
                 {
                     // An ID list takes precedence over type and dates. Several IDs are joined with
                     // ':'.
-                    text = string.Format("-wvdata-/ExFileData?ID={0}", string.Join(":", parameter.idList.ToArray()));
+                    command = string.Format("-wvdata-/ExFileData?ID={0}", string.Join(":", parameter.idList.ToArray()));
                 }
                 else if (parameter.type != 0)
                 {
-                    text = string.Format("-wvdata-/ExFileData?type={0}", parameter.type.ToString());
+                    command = string.Format("-wvdata-/ExFileData?type={0}", parameter.type.ToString());
                     // Either end of the date range may be left open. For example, from 2020-01-02
                     // 03:04:05 with no end gives date=20200102030405: (nothing after the colon).
                     if (parameter.fromDate != ExFileParameter.NULL_DATETIME || parameter.toDate != ExFileParameter.NULL_DATETIME)
                     {
-                        text += string.Format("&date={0}:{1}", (parameter.fromDate != ExFileParameter.NULL_DATETIME) ? UtilFunction.DateTimeToString(parameter.fromDate, "yyyyMMddHHmmss") : string.Empty, (parameter.toDate != ExFileParameter.NULL_DATETIME) ? UtilFunction.DateTimeToString(parameter.toDate, "yyyyMMddHHmmss") : string.Empty);
+                        command += string.Format("&date={0}:{1}", (parameter.fromDate != ExFileParameter.NULL_DATETIME) ? UtilFunction.DateTimeToString(parameter.fromDate, "yyyyMMddHHmmss") : string.Empty, (parameter.toDate != ExFileParameter.NULL_DATETIME) ? UtilFunction.DateTimeToString(parameter.toDate, "yyyyMMddHHmmss") : string.Empty);
                     }
                 }
             }
-            return text;
+            return command;
         }
     }
 }

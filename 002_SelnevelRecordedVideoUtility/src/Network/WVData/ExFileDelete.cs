@@ -66,23 +66,23 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
         /// </summary>
         private string GetCommandString(ExFileParameter parameter)
         {
-            string text = string.Empty;
+            string command = string.Empty;
             if (parameter != null)
             {
                 if (parameter.idList != null)
                 {
-                    text = string.Format("-wvdata-/ExFileDelete?ID={0}", string.Join(":", parameter.idList.ToArray()));
+                    command = string.Format("-wvdata-/ExFileDelete?ID={0}", string.Join(":", parameter.idList.ToArray()));
                 }
                 else if (parameter.type != 0)
                 {
-                    text = string.Format("-wvdata-/ExFileDelete?type={0}", parameter.type.ToString());
+                    command = string.Format("-wvdata-/ExFileDelete?type={0}", parameter.type.ToString());
                     if (parameter.fromDate != ExFileParameter.NULL_DATETIME || parameter.toDate != ExFileParameter.NULL_DATETIME)
                     {
-                        text += string.Format("&date={0}:{1}", (parameter.fromDate != ExFileParameter.NULL_DATETIME) ? Tool.UtilFunction.DateTimeToString(parameter.fromDate, "yyyyMMddHHmmss") : string.Empty, (parameter.toDate != ExFileParameter.NULL_DATETIME) ? Tool.UtilFunction.DateTimeToString(parameter.toDate, "yyyyMMddHHmmss") : string.Empty);
+                        command += string.Format("&date={0}:{1}", (parameter.fromDate != ExFileParameter.NULL_DATETIME) ? Tool.UtilFunction.DateTimeToString(parameter.fromDate, "yyyyMMddHHmmss") : string.Empty, (parameter.toDate != ExFileParameter.NULL_DATETIME) ? Tool.UtilFunction.DateTimeToString(parameter.toDate, "yyyyMMddHHmmss") : string.Empty);
                     }
                 }
             }
-            return text;
+            return command;
         }
     }
 }
