@@ -133,7 +133,7 @@ namespace Selnevel.RecordedVideoUtility.Network
         /// </summary>
         public ErrorCode LockExMem()
         {
-            lock (lockObjects[1])
+            lock (lockObjects[(int)ProtocolList.WVHttp])
             {
                 if (!UtilFunction.IsSupportCamera(wvHttpManager.GetHWID(requestSettings)))
                 {
@@ -152,7 +152,7 @@ namespace Selnevel.RecordedVideoUtility.Network
         /// </summary>
         public void UnlockExMem()
         {
-            lock (lockObjects[1])
+            lock (lockObjects[(int)ProtocolList.WVHttp])
             {
                 wvHttpManager.UnlockExMem(requestSettings);
                 wvHttpManager.CloseCameraServer(requestSettings);
@@ -162,7 +162,7 @@ namespace Selnevel.RecordedVideoUtility.Network
         public ErrorCode GetFileListExMem(out List<string> fileList, DateTime? startDate = default(DateTime?), DateTime? endDate = default(DateTime?), BackgroundWorker worker = null)
         {
             ErrorCode fileListExMem;
-            lock (lockObjects[1])
+            lock (lockObjects[(int)ProtocolList.WVHttp])
             {
                 fileListExMem = wvHttpManager.GetFileListExMem(out fileList, requestSettings, startDate, endDate, worker);
             }
@@ -172,7 +172,7 @@ namespace Selnevel.RecordedVideoUtility.Network
         public List<string> GetExFileList(ExFileParameter parameter, BackgroundWorker worker = null)
         {
             List<string> result;
-            lock (lockObjects[2])
+            lock (lockObjects[(int)ProtocolList.WVData])
             {
                 result = exFileList.GetList(parameter, requestSettings, worker);
             }
@@ -185,12 +185,12 @@ namespace Selnevel.RecordedVideoUtility.Network
         /// </summary>
         public GetRecordFileDataResult GetRecordFileData(BaseMovieData.RecType type, BaseMovieData.CodecType codecType, string id, ref byte[] recordFileData)
         {
-            bool flag = false;
+            bool isSucceeded = false;
             if (type == BaseMovieData.RecType.STRM)
             {
-                lock (lockObjects[1])
+                lock (lockObjects[(int)ProtocolList.WVHttp])
                 {
-                    flag = wvHttpManager.GetFileExMem(id, ref recordFileData, requestSettings);
+                    isSucceeded = wvHttpManager.GetFileExMem(id, ref recordFileData, requestSettings);
                 }
                 // An empty download counts as a failure even when the manager reported success.
                 if (recordFileData == null || recordFileData.Length == 0)
@@ -200,30 +200,28 @@ namespace Selnevel.RecordedVideoUtility.Network
             }
             else
             {
-                lock (lockObjects[2])
+                lock (lockObjects[(int)ProtocolList.WVData])
                 {
-                    List<byte[]> list = new List<byte[]>();
-                    List<string> list2 = new List<string>();
-                    list2.Add(id);
-                    // The assignment inside the condition keeps flag in step with the WVData
+                    List<byte[]> fileDataList = new List<byte[]>();
+                    List<string> idList = new List<string>();
+                    idList.Add(id);
+                    // The assignment inside the condition keeps isSucceeded in step with the WVData
                     // result for the check below.
-                    if (flag = exFileData.GetFile(codecType, list2, ref list, null, requestSettings))
+                    if (isSucceeded = exFileData.GetFile(codecType, idList, ref fileDataList, null, requestSettings))
                     {
-                        if (list == null || list.Count <= 0)
+                        if (fileDataList == null || fileDataList.Count <= 0)
                         {
                             return GetRecordFileDataResult.ConnectingFailed;
                         }
-                        recordFileData = list[0];
+                        recordFileData = fileDataList[0];
                     }
                     else
                     {
-                        GetRecordFileDataResult result;
-                        result = GetRecordFileDataResult.ConnectingFailed;
-                        return result;
+                        return GetRecordFileDataResult.ConnectingFailed;
                     }
                 }
             }
-            if (!flag)
+            if (!isSucceeded)
             {
                 return GetRecordFileDataResult.ConnectingFailed;
             }
@@ -243,14 +241,13 @@ namespace Selnevel.RecordedVideoUtility.Network
                 // for the caller to handle.
                 return GetRecordFileDataResult.FileTypeChange;
             }
-            bool flag = false;
+            bool isSucceeded = false;
             GetRecordFileDataResult result = GetRecordFileDataResult.ConnectingFailed;
-            lock (lockObjects[2])
+            lock (lockObjects[(int)ProtocolList.WVData])
             {
                 WVData.ExFileParameter.ExFileType exFileType = WVData.ExFileParameter.ExFileType.Other;
-                BaseMovieData.RecType recType = type;
                 // OTHR and any type not listed keep the Other file type.
-                switch (recType)
+                switch (type)
                 {
                     case BaseMovieData.RecType.ONVF:
                         exFileType = WVData.ExFileParameter.ExFileType.O;
@@ -268,7 +265,7 @@ namespace Selnevel.RecordedVideoUtility.Network
                         exFileType = WVData.ExFileParameter.ExFileType.U;
                         break;
                 }
-                if (!(flag = exFileData.GetFile(codecType, exFileType, fromDate, toDate, firstFileID, ref recordFileDataList, getRecordedFileData, ref recordedFileDataCount, requestSettings, worker)))
+                if (!(isSucceeded = exFileData.GetFile(codecType, exFileType, fromDate, toDate, firstFileID, ref recordFileDataList, getRecordedFileData, ref recordedFileDataCount, requestSettings, worker)))
                 {
                     result = GetRecordFileDataResult.ConnectingFailed;
                 }
@@ -294,7 +291,7 @@ namespace Selnevel.RecordedVideoUtility.Network
                     }
                 }
             }
-            if (!flag)
+            if (!isSucceeded)
             {
                 return result;
             }
@@ -310,18 +307,18 @@ namespace Selnevel.RecordedVideoUtility.Network
             bool result = false;
             if (type == BaseMovieData.RecType.STRM)
             {
-                lock (lockObjects[1])
+                lock (lockObjects[(int)ProtocolList.WVHttp])
                 {
                     result = wvHttpManager.DeleteFileExMem(id, requestSettings);
                 }
             }
             else
             {
-                lock (lockObjects[2])
+                lock (lockObjects[(int)ProtocolList.WVData])
                 {
-                    List<string> list = new List<string>();
-                    list.Add(id);
-                    exFileDelete.DeleteFile(list, requestSettings);
+                    List<string> idList = new List<string>();
+                    idList.Add(id);
+                    exFileDelete.DeleteFile(idList, requestSettings);
                 }
                 result = true;
             }
@@ -333,14 +330,14 @@ namespace Selnevel.RecordedVideoUtility.Network
             bool result = false;
             if (type == BaseMovieData.RecType.STRM)
             {
-                lock (lockObjects[1])
+                lock (lockObjects[(int)ProtocolList.WVHttp])
                 {
                     result = wvHttpManager.DeleteFileExMem(startDate, endDate, requestSettings);
                 }
             }
             else
             {
-                lock (lockObjects[2])
+                lock (lockObjects[(int)ProtocolList.WVData])
                 {
                     exFileDelete.DeleteFile(typeMapping[type], startDate, endDate, requestSettings);
                 }
@@ -351,7 +348,7 @@ namespace Selnevel.RecordedVideoUtility.Network
 
         public bool SendAck()
         {
-            lock (lockObjects[1])
+            lock (lockObjects[(int)ProtocolList.WVHttp])
             {
                 return wvHttpManager.SendAckExMem(requestSettings);
             }
@@ -359,7 +356,7 @@ namespace Selnevel.RecordedVideoUtility.Network
 
         public bool CheckSession()
         {
-            lock (lockObjects[1])
+            lock (lockObjects[(int)ProtocolList.WVHttp])
             {
                 return wvHttpManager.CheckSession(requestSettings);
             }
@@ -367,7 +364,7 @@ namespace Selnevel.RecordedVideoUtility.Network
 
         public double GetGMTOffset()
         {
-            lock (lockObjects[0])
+            lock (lockObjects[(int)ProtocolList.AdminSet])
             {
                 // The camera writes the offset with a period, whatever the PC's culture; text
                 // that cannot be parsed throws.
@@ -382,10 +379,10 @@ namespace Selnevel.RecordedVideoUtility.Network
         /// </summary>
         public SDCardInformation GetSDCardInformation()
         {
-            lock (lockObjects[3])
+            lock (lockObjects[(int)ProtocolList.SDCtrl])
             {
                 SDCardInformation sDCardInformation = controlSDCard.GetSDCardInformation(null);
-                for (int i = 1; (sDCardInformation == null || sDCardInformation.Status == SDCardInformation.StatusList.NotInitialized) && i < 5; i++)
+                for (int i = 1; (sDCardInformation == null || sDCardInformation.Status == SDCardInformation.StatusList.NotInitialized) && i < CONTROL_SDCARD_MAX_COUNT; i++)
                 {
                     Thread.Sleep(200);
                     sDCardInformation = controlSDCard.GetSDCardInformation(null);
@@ -398,9 +395,9 @@ namespace Selnevel.RecordedVideoUtility.Network
         /// Returns false only when the mount status equals 2. CheckSDCardStatus treats that as
         /// write protection.
         /// </summary>
-        public bool GetSDCardInformation2()
+        public bool IsSDCardWritable()
         {
-            lock (lockObjects[1])
+            lock (lockObjects[(int)ProtocolList.WVHttp])
             {
                 if (wvHttpManager.GetSDCardMountStatus(requestSettings) != 2)
                 {
@@ -417,7 +414,7 @@ namespace Selnevel.RecordedVideoUtility.Network
         public RecordedVideoUtilityMessageBox.MessageCode CheckSDCardStatus(bool isCheckWriteProtection = false)
         {
             RecordedVideoUtilityMessageBox.MessageCode result = RecordedVideoUtilityMessageBox.MessageCode.None;
-            if (isCheckWriteProtection && !GetSDCardInformation2())
+            if (isCheckWriteProtection && !IsSDCardWritable())
             {
                 return RecordedVideoUtilityMessageBox.MessageCode.Warning_WriteProtectionOnSD;
             }
