@@ -814,27 +814,27 @@ namespace Selnevel.Common.Control
                     // Dragging the left edge grows the width by the distance the pointer moves
                     // left, measured from the grab offset. The result is clamped between
                     // resizableMinWidth and windowSizeMax.Width.
-                    int nl = (int)Math.Max(Math.Min(this.ActualWidth - p.X + this.clickPointForResize.X, this.windowSizeMax.Width), this.resizableMinWidth);
-                    int ow = (int)this.ActualWidth;
+                    int draggedWidth = (int)Math.Max(Math.Min(this.ActualWidth - p.X + this.clickPointForResize.X, this.windowSizeMax.Width), this.resizableMinWidth);
+                    int width = (int)this.ActualWidth;
 
-                    if (ow != nl)
+                    if (width != draggedWidth)
                     {
                         //最小値の調整も同時にやる必要があるので移動する
-                        int nl2 = (int)(this.Margin.Left + p.X - this.clickPointForResize.X);
+                        int newLeft = (int)(this.Margin.Left + p.X - this.clickPointForResize.X);
 
-                        if (nl2 < 0)
+                        if (newLeft < 0)
                         {
-                            nl += nl2;
-                            nl2 = 0;
+                            draggedWidth += newLeft;
+                            newLeft = 0;
                         }
 
-                        this.Margin = new Thickness(nl2, this.Margin.Top, this.Margin.Right, this.Margin.Bottom);
+                        this.Margin = new Thickness(newLeft, this.Margin.Top, this.Margin.Right, this.Margin.Bottom);
                         // When the width is unchanged, the margin is left alone, so a drag held
                         // against a size limit does not slide the panel.
-                        ow = nl;
+                        width = draggedWidth;
                     }
 
-                    newWidth = ow;      //元サイズとおなじならウィンドウサイズの変更はしない
+                    newWidth = width;      //元サイズとおなじならウィンドウサイズの変更はしない
                 }
                 if ((this.resizeType & (AreaType.East)) != 0)
                 {
@@ -845,25 +845,25 @@ namespace Selnevel.Common.Control
                 // nothing can move up.
                 if ((this.resizeType & (AreaType.North)) != 0 && (this.Margin.Top > -this.Control_Border_FloatingWindow.BorderThickness.Top || p.Y > this.Control_Border_FloatingWindow.BorderThickness.Top))
                 {
-                    int nh = (int)Math.Max(Math.Min(this.ActualHeight - p.Y + this.clickPointForResize.Y, this.windowSizeMax.Height), this.resizableMinHeight);
-                    int oh = (int)this.ActualHeight;
+                    int draggedHeight = (int)Math.Max(Math.Min(this.ActualHeight - p.Y + this.clickPointForResize.Y, this.windowSizeMax.Height), this.resizableMinHeight);
+                    int height = (int)this.ActualHeight;
 
-                    if (oh != nh)
+                    if (height != draggedHeight)
                     {
                         //最小値の調整も同時にやる必要があるので移動する
-                        int nt = (int)(this.Margin.Top + p.Y - this.clickPointForResize.Y);
+                        int newTop = (int)(this.Margin.Top + p.Y - this.clickPointForResize.Y);
 
-                        if (nt < -this.Control_Border_FloatingWindow.BorderThickness.Top)
+                        if (newTop < -this.Control_Border_FloatingWindow.BorderThickness.Top)
                         {
-                            nh += nt;
-                            nt = -(int)this.Control_Border_FloatingWindow.BorderThickness.Top;
+                            draggedHeight += newTop;
+                            newTop = -(int)this.Control_Border_FloatingWindow.BorderThickness.Top;
                         }
 
-                        this.Margin = new Thickness(this.Margin.Left, nt, this.Margin.Right, this.Margin.Bottom);
-                        oh = nh;
+                        this.Margin = new Thickness(this.Margin.Left, newTop, this.Margin.Right, this.Margin.Bottom);
+                        height = draggedHeight;
                     }
 
-                    newHeight = oh;     //元サイズとおなじならウィンドウサイズの変更はしない
+                    newHeight = height;     //元サイズとおなじならウィンドウサイズの変更はしない
                 }
                 if ((this.resizeType & (AreaType.South)) != 0)
                 {
@@ -992,7 +992,7 @@ namespace Selnevel.Common.Control
         }
 
         /// <summary>
-        /// サイズ変更に連動したウィンドウサイズ変更（トリガーはスクロールビューに配置された描画部のServeSizeChanged）
+        /// サイズ変更に連動したウィンドウサイズ変更（トリガーはスクロールビューに配置された描画部のSizeChanged）
         /// </summary>
         private void FloatingWindowContent_SizeChanged(object sender, SizeChangedEventArgs e)
         {
@@ -1127,18 +1127,18 @@ namespace Selnevel.Common.Control
         private AreaType GetAreaType(Point p)
         {
             AreaType type = AreaType.None;
-            double bt1, bt2;
+            double nearEdge, farEdge;
             if (this.IsResizableWidth)
             {
                 //左側の移動可能領域
-                bt1 = Math.Min(this.Control_Border_FloatingWindow.BorderThickness.Left + this.Control_Border_Content.BorderThickness.Left + 2, this.ActualWidth / 2);
+                nearEdge = Math.Min(this.Control_Border_FloatingWindow.BorderThickness.Left + this.Control_Border_Content.BorderThickness.Left + 2, this.ActualWidth / 2);
                 //右側の移動可能領域
-                bt2 = Math.Max(this.ActualWidth - (this.Control_Border_FloatingWindow.BorderThickness.Right + this.Control_Border_Content.BorderThickness.Right + 2), this.ActualWidth / 2);
-                if (p.X <= bt1 && 0 <= p.X)
+                farEdge = Math.Max(this.ActualWidth - (this.Control_Border_FloatingWindow.BorderThickness.Right + this.Control_Border_Content.BorderThickness.Right + 2), this.ActualWidth / 2);
+                if (p.X <= nearEdge && 0 <= p.X)
                 {
                     type |= AreaType.West;
                 }
-                if (bt2 <= p.X && p.X <= this.ActualWidth)
+                if (farEdge <= p.X && p.X <= this.ActualWidth)
                 {
                     type |= AreaType.East;
                 }
@@ -1147,16 +1147,16 @@ namespace Selnevel.Common.Control
             if (this.IsResizableHeight)
             {
                 //上側の移動可能領域
-                bt1 = Math.Min(this.Control_Border_FloatingWindow.BorderThickness.Top + this.Control_Border_Content.BorderThickness.Top + 2, this.ActualHeight / 2);
+                nearEdge = Math.Min(this.Control_Border_FloatingWindow.BorderThickness.Top + this.Control_Border_Content.BorderThickness.Top + 2, this.ActualHeight / 2);
 
                 //下側の移動可能領域
-                bt2 = Math.Max(this.ActualHeight - (this.Control_Border_FloatingWindow.BorderThickness.Bottom + this.Control_Border_Content.BorderThickness.Bottom + (this.Control_Grid_Knob.Height + this.Control_Grid_Knob.Margin.Top + this.Control_Grid_Knob.Margin.Bottom)), this.ActualHeight / 2);
+                farEdge = Math.Max(this.ActualHeight - (this.Control_Border_FloatingWindow.BorderThickness.Bottom + this.Control_Border_Content.BorderThickness.Bottom + (this.Control_Grid_Knob.Height + this.Control_Grid_Knob.Margin.Top + this.Control_Grid_Knob.Margin.Bottom)), this.ActualHeight / 2);
 
-                if (p.Y <= bt1 && 0 <= p.Y)
+                if (p.Y <= nearEdge && 0 <= p.Y)
                 {
                     type |= AreaType.North;
                 }
-                if (bt2 <= p.Y && p.Y <= this.ActualHeight)
+                if (farEdge <= p.Y && p.Y <= this.ActualHeight)
                 {
                     type |= AreaType.South;
                 }

@@ -292,12 +292,12 @@ namespace Selnevel.Common.Control
                 #region Admin tool
                 // Admin retry: refill host, port and SSL from the stored connection data and lock
                 // them (the host only when non-empty), so only the credentials can be changed.
-                string[] tmp = connectionData.HostName.Split(':');
-                if (tmp != null)
+                string[] hostParts = connectionData.HostName.Split(':');
+                if (hostParts != null)
                 {
                     // A stored host that both starts and ends with a bracket has no port, so only
                     // the brackets are removed, e.g. "[fe80::1]" gives "fe80::1".
-                    if (tmp[0].StartsWith("[") && tmp[tmp.Length - 1].EndsWith("]"))
+                    if (hostParts[0].StartsWith("[") && hostParts[hostParts.Length - 1].EndsWith("]"))
                     {
                         Control_TextBox_HostName.Text = connectionData.HostName.TrimStart(new char[] { '[' }).TrimEnd(new char[] { ']' });
                     }
@@ -333,10 +333,10 @@ namespace Selnevel.Common.Control
                     // "]". For example, "[fe80::1]:8443" gives "[fe80", "", "1]", "8443". A plain
                     // "device:8080" gives two pieces. The last piece becomes the port only when it
                     // differs from the default.
-                    if ((tmp.Length >= 4 && tmp.Length <= 9 && tmp[0].StartsWith("[") && tmp[tmp.Length - 2].EndsWith("]") && tmp[tmp.Length - 1].CompareTo(portNo) != 0)
-                        || tmp.Length == 2 && tmp[1].CompareTo(portNo) != 0)
+                    if ((hostParts.Length >= 4 && hostParts.Length <= 9 && hostParts[0].StartsWith("[") && hostParts[hostParts.Length - 2].EndsWith("]") && hostParts[hostParts.Length - 1].CompareTo(portNo) != 0)
+                        || hostParts.Length == 2 && hostParts[1].CompareTo(portNo) != 0)
                     {
-                        Control_CommonControl_PortNumber.Text = tmp[tmp.Length - 1];
+                        Control_CommonControl_PortNumber.Text = hostParts[hostParts.Length - 1];
                     }
                 }
 
@@ -544,13 +544,13 @@ namespace Selnevel.Common.Control
                         // Any host containing a colon is wrapped in brackets, e.g. "fe80::1"
                         // becomes "[fe80::1]". Cancel and the admin retry in Open strip them again
                         // for display.
-                        string tmpStr = this.Control_TextBox_HostName.Text;
-                        if (tmpStr.IndexOf(":") != -1)
+                        string host = this.Control_TextBox_HostName.Text;
+                        if (host.IndexOf(":") != -1)
                         {
-                            tmpStr = "[" + tmpStr + "]";
+                            host = "[" + host + "]";
                         }
 
-                        this.HostName = tmpStr;
+                        this.HostName = host;
                         this.PortNumber = this.Control_CommonControl_PortNumber.Text;
                         this.UserName = this.Control_TextBox_UserName.Text;
                         this.Password = this.Control_PasswordBox_Password.Password;
@@ -620,13 +620,13 @@ namespace Selnevel.Common.Control
             // taken as the accepted ones before the fields are reset from them.
             if (this.Control_TextBox_HostName.IsEnabled == false)
             {
-                string tmpStr = this.Control_TextBox_HostName.Text;
-                if (tmpStr.IndexOf(":") != -1)
+                string host = this.Control_TextBox_HostName.Text;
+                if (host.IndexOf(":") != -1)
                 {
-                    tmpStr = "[" + tmpStr + "]";
+                    host = "[" + host + "]";
                 }
 
-                this.hostName = tmpStr;
+                this.hostName = host;
             }
 
             if (this.Control_CommonControl_PortNumber.IsEnabled == false)

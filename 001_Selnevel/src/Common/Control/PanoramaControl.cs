@@ -459,19 +459,19 @@ namespace Selnevel.Common.Control
         /// <param name="cameraInfo">摄像机信息</param>
         public virtual void CameraInformationCompleted(CameraInformation cameraInfo)
         {
-            object[] value;
-            CameraInformation.CameraOperator[] @operator;
+            object[] values;
+            CameraInformation.CameraOperator[] operators;
             // value comes back in infoParameters order, so infoParameters and infoTypes must stay
             // the same length and index-aligned.
-            value = cameraInfo.GetLastCameraInformationArray(PanoramaControl.infoParameters,
-                PanoramaControl.infoTypes, out @operator);
+            values = cameraInfo.GetLastCameraInformationArray(PanoramaControl.infoParameters,
+                PanoramaControl.infoTypes, out operators);
 
             MovableAreaInfo movableAreaInfo = new MovableAreaInfo();
             Rect panoramaRect = Rect.Empty;
             Size panoramaSize = Size.Empty;
-            for (int i = 0; i < value.Length; i++)
+            for (int i = 0; i < values.Length; i++)
             {
-                if (value[i] == null)
+                if (values[i] == null)
                 {
                     continue;
                 }
@@ -481,35 +481,35 @@ namespace Selnevel.Common.Control
                     case "v.list":      //可视功能查询
                         // Only a video list containing the 1280x960 JPEG size marks the camera as
                         // not HD. Any other list sets IsHD to true.
-                        movableAreaInfo.IsHD = !((string)value[i]).Contains("jpg:1280x960");
+                        movableAreaInfo.IsHD = !((string)values[i]).Contains("jpg:1280x960");
                         break;
 
                     case "c.1.zoom.limit.min":       //取得Zoom的移动范围
-                        movableAreaInfo.ZoomMin = (int)value[i];
+                        movableAreaInfo.ZoomMin = (int)values[i];
                         break;
                     case "c.1.zoom.limit.max":
-                        movableAreaInfo.ZoomMax = (int)value[i];
+                        movableAreaInfo.ZoomMax = (int)values[i];
                         break;
                     case "c.1.pan.limit.min":        //取得Pan的移动范围
-                        movableAreaInfo.PanMin = (int)value[i];
+                        movableAreaInfo.PanMin = (int)values[i];
                         break;
                     case "c.1.pan.limit.max":
-                        movableAreaInfo.PanMax = (int)value[i];
+                        movableAreaInfo.PanMax = (int)values[i];
                         break;
                     case "c.1.tilt.limit.min":       //取得Tilt的移动范围
-                        movableAreaInfo.TiltMin = Math.Max(Math.Min((int)value[i], 9000), -9000);                                 //上下角度只取到-90°到90°之间
+                        movableAreaInfo.TiltMin = Math.Max(Math.Min((int)values[i], 9000), -9000);                                 //上下角度只取到-90°到90°之间
                         break;
                     case "c.1.tilt.limit.max":
-                        movableAreaInfo.TiltMax = Math.Max(Math.Min((int)value[i], 9000), -9000);                                 //上下角度只取到-90°到90°之间
+                        movableAreaInfo.TiltMax = Math.Max(Math.Min((int)values[i], 9000), -9000);                                 //上下角度只取到-90°到90°之间
                         break;
 
                     case "c.1.panorama.1.view":      //全景图的局部区域
-                        panoramaRect = (Rect)value[i];
+                        panoramaRect = (Rect)values[i];
                         break;
                     case "c.1.panorama.1.image":     //全景图的全部区域
                         // Expects "WxH" or "W:H", e.g. "1280x320" gives 1280 by 320. int.Parse
                         // throws on a non-numeric part, and nothing here catches it.
-                        string[] sizes = ((string)value[i]).Split(new string[] { ":", "x" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] sizes = ((string)values[i]).Split(new string[] { ":", "x" }, StringSplitOptions.RemoveEmptyEntries);
                         if (sizes.Length >= 2 && sizes[0] != null && sizes[1] != null)
                         {
                             panoramaSize = new Size(int.Parse(sizes[0]), int.Parse(sizes[1]));
@@ -750,7 +750,7 @@ namespace Selnevel.Common.Control
                     BitmapImage convertedBitmap = new BitmapImage();
                     convertedBitmap.BeginInit();
                     convertedBitmap.StreamSource = new MemoryStream((((BitmapImage)this.panoramaBmp).StreamSource as MemoryStream).ToArray());
-                    convertedBitmap.SourceRect = new Int32Rect(0, (int)min, this.panoramaBmp.PixelWidth, max);
+                    convertedBitmap.SourceRect = new Int32Rect(0, min, this.panoramaBmp.PixelWidth, max);
                     convertedBitmap.EndInit();
                     this.panoramaBmp = convertedBitmap;
                     Control_Image_ImageCtrl.Source = this.panoramaBmp;
@@ -849,7 +849,7 @@ namespace Selnevel.Common.Control
                         BitmapImage bmpimgSmall = new BitmapImage();
                         bmpimgSmall.BeginInit();
                         bmpimgSmall.StreamSource = new MemoryStream(panoramaImageData);
-                        bmpimgSmall.SourceRect = new Int32Rect(0, (int)min, bmpimg.PixelWidth, max);
+                        bmpimgSmall.SourceRect = new Int32Rect(0, min, bmpimg.PixelWidth, max);
                         bmpimgSmall.EndInit();
                         bmpimg = bmpimgSmall.Clone();
                     }

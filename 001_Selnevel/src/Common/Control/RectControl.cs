@@ -735,26 +735,26 @@ namespace Selnevel.Common.Control
             Point basePoint = new Point(this.oldRect.Left + this.oldRect.Width / 2, this.oldRect.Top + this.oldRect.Height / 2);
             Point p = overPoint;
             
-            double w1 = p.X - basePoint.X;
-            double h1 = p.Y - basePoint.Y;
-            this.KeepAspectRatio(ref w1, ref h1, true);
-            p.X = basePoint.X + w1;
-            p.Y = basePoint.Y + h1;
+            double dx = p.X - basePoint.X;
+            double dy = p.Y - basePoint.Y;
+            this.KeepAspectRatio(ref dx, ref dy, true);
+            p.X = basePoint.X + dx;
+            p.Y = basePoint.Y + dy;
             this.KeepInMovableRegion(ref p, basePoint);
-            Point p2 = p;
-            // p2 mirrors p through the centre; clamping it too keeps the opposite corner inside
+            Point mirroredPoint = p;
+            // mirroredPoint mirrors p through the centre; clamping it too keeps the opposite corner inside
             // the region.
-            p2.Offset(-(p.X - basePoint.X) * 2, -(p.Y - basePoint.Y) * 2);
-            this.KeepInMovableRegion(ref p2, basePoint);
+            mirroredPoint.Offset(-(p.X - basePoint.X) * 2, -(p.Y - basePoint.Y) * 2);
+            this.KeepInMovableRegion(ref mirroredPoint, basePoint);
             // If the mirror was clamped, p is re-mirrored from it so the rectangle stays symmetric
             // about the centre.
-            if (p2.X != p.X - (p.X - basePoint.X) * 2)
+            if (mirroredPoint.X != p.X - (p.X - basePoint.X) * 2)
             {
-                p.X = p2.X - (p2.X - basePoint.X) * 2;
+                p.X = mirroredPoint.X - (mirroredPoint.X - basePoint.X) * 2;
             }
-            if (p2.Y != p.Y - (p.Y - basePoint.Y) * 2)
+            if (mirroredPoint.Y != p.Y - (p.Y - basePoint.Y) * 2)
             {
-                p.Y = p2.Y - (p2.Y - basePoint.Y) * 2;
+                p.Y = mirroredPoint.Y - (mirroredPoint.Y - basePoint.Y) * 2;
             }
             
             double width = Math.Abs(p.X - basePoint.X) * 2;
@@ -779,11 +779,11 @@ namespace Selnevel.Common.Control
             Point p = overPoint;
 
 
-            double w1 = p.X - basePoint.X;
-            double h1 = p.Y - basePoint.Y;
-            this.KeepAspectRatio(ref w1, ref h1, true);
-            p.X = basePoint.X + w1;
-            p.Y = basePoint.Y + h1;
+            double dx = p.X - basePoint.X;
+            double dy = p.Y - basePoint.Y;
+            this.KeepAspectRatio(ref dx, ref dy, true);
+            p.X = basePoint.X + dx;
+            p.Y = basePoint.Y + dy;
 
             this.KeepInMovableRegion(ref p, basePoint);
 

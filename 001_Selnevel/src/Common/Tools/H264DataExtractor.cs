@@ -288,10 +288,10 @@ namespace Selnevel.Common.Tools
             // array.
             for (uint position = 0; position + 7 < codecInformations.Length; position++)
             {
-                byte[] tBufferItem = new byte[4];
-                Array.Copy(codecInformations, position + 4, tBufferItem, 0, tBufferItem.Length);
-                string sBufferItem = Encoding.ASCII.GetString(tBufferItem);
-                if (sBufferItem == "avcC")
+                byte[] boxTypeBytes = new byte[4];
+                Array.Copy(codecInformations, position + 4, boxTypeBytes, 0, boxTypeBytes.Length);
+                string boxType = Encoding.ASCII.GetString(boxTypeBytes);
+                if (boxType == "avcC")
                 {
                     // From the avcC tag onward the code scans for NAL header bytes (0x67 for SPS,
                     // 0x68 for PPS). Each length is the big-endian 16-bit value in the two bytes
@@ -365,10 +365,10 @@ namespace Selnevel.Common.Tools
             byte[] codecInformations = h264Data.Tracks[0].CodecInformations[0];
             for (uint position = 0; position + 7 < codecInformations.Length; position++)
             {
-                byte[] tBufferItem = new byte[4];
-                Array.Copy(codecInformations, position + 4, tBufferItem, 0, tBufferItem.Length);
-                string sBufferItem = Encoding.ASCII.GetString(tBufferItem);
-                if (sBufferItem == "avcC")
+                byte[] boxTypeBytes = new byte[4];
+                Array.Copy(codecInformations, position + 4, boxTypeBytes, 0, boxTypeBytes.Length);
+                string boxType = Encoding.ASCII.GetString(boxTypeBytes);
+                if (boxType == "avcC")
                 {
                     for (; position < codecInformations.Length; position++)
                     {
@@ -434,12 +434,12 @@ namespace Selnevel.Common.Tools
             byte[] codecInformations = h264Data.Tracks[0].CodecInformations[0];
             for (uint position = 0; position + 7 < codecInformations.Length; position++)
             {
-                byte[] tBufferItem = new byte[4];
-                Array.Copy(codecInformations, position + 4, tBufferItem, 0, tBufferItem.Length);
-                string sBufferItem = Encoding.ASCII.GetString(tBufferItem);
+                byte[] boxTypeBytes = new byte[4];
+                Array.Copy(codecInformations, position + 4, boxTypeBytes, 0, boxTypeBytes.Length);
+                string boxType = Encoding.ASCII.GetString(boxTypeBytes);
                 // For HEVC the hvcC box is scanned for the header bytes 0x40 (VPS), 0x42 (SPS) and
                 // 0x44 (PPS), each preceded by a big-endian 16-bit length.
-                if (sBufferItem == "hvcC")
+                if (boxType == "hvcC")
                 {
                     for (; position < codecInformations.Length; position++)
                     {

@@ -132,10 +132,10 @@ namespace Selnevel.Common.Tools
                         loadPath = loadPath.Remove(loadPath.LastIndexOf("\\")) + "\\" + resourcePath + resourceFileName;
 
                         //リソースファイルの読み込み
-                        FileStream fs1 = new FileStream(loadPath, FileMode.Open, FileAccess.Read);
-                        bytes = new byte[fs1.Length];
-                        fs1.Read(bytes, 0, bytes.Length);
-                        fs1.Close();
+                        FileStream stream = new FileStream(loadPath, FileMode.Open, FileAccess.Read);
+                        bytes = new byte[stream.Length];
+                        stream.Read(bytes, 0, bytes.Length);
+                        stream.Close();
                     }
                 }
 
@@ -228,9 +228,9 @@ namespace Selnevel.Common.Tools
                     XamlObjectWriterWriteNode.Invoke(xamlObjectWriter, new object[] { baml2006Reader });
                 }
 
-                PropertyInfo Prop = XamlObjectWriterType.GetProperty("Result");
+                PropertyInfo resultProperty = XamlObjectWriterType.GetProperty("Result");
 
-                return Prop.GetGetMethod().Invoke(xamlObjectWriter, null);
+                return resultProperty.GetGetMethod().Invoke(xamlObjectWriter, null);
             }
             else //NET Framework Ver3.5の場合
             {
