@@ -150,7 +150,7 @@ namespace Selnevel.Common.Control
                                 // The fallback depends on the Auto button's visibility. A focus
                                 // list handled earlier in this same pass has already updated it,
                                 // because the list comes before the focus value.
-                                currentFocusMode = (Visibility)Dispatcher.Invoke(new Func<Visibility>(() => Control_RadioButton_Auto.Visibility)) == Visibility.Visible ? ControlCameraParameter.FocusMode.auto : ControlCameraParameter.FocusMode.manual;
+                                currentFocusMode = Dispatcher.Invoke(() => Control_RadioButton_Auto.Visibility) == Visibility.Visible ? ControlCameraParameter.FocusMode.auto : ControlCameraParameter.FocusMode.manual;
                             }
                             
                             isSetContrlStatus = true;

@@ -245,7 +245,7 @@ namespace Selnevel.Common.Control
         {
           Dispatcher.Invoke((Action)(() =>
           {
-            Control_Slider_PanControl.Value = (double)RoundPTValue.RoundPan(controlCameraParameter.ResultPan);
+            Control_Slider_PanControl.Value = RoundPTValue.RoundPan(controlCameraParameter.ResultPan);
           }));
         }
       }

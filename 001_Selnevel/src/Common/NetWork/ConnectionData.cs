@@ -131,19 +131,18 @@ namespace Selnevel.Common.NetWork
                             int value = int.Parse(registryValues[2]);
                             if (value >= 0)
                             {
-                                int bitMask = value;
                                 // 0x1 PTZ機能 ON
-                                if ((value & 0x1) == 0x1)
+                                if ((value & (int)CameraType.SupportPTZ) == (int)CameraType.SupportPTZ)
                                 {
                                     CamType |= CameraType.SupportPTZ;
                                 }
                                 // 0x2 Focus機能 ON 
-                                if ((bitMask & 0x2) == 0x2)
+                                if ((value & (int)CameraType.SupportFocus) == (int)CameraType.SupportFocus)
                                 {
                                     CamType |= CameraType.SupportFocus;
                                 }
                                 // 0x4 dome機能 ON
-                                if ((bitMask & 0x4) == 0x4)
+                                if ((value & (int)CameraType.SupportDome) == (int)CameraType.SupportDome)
                                 {
                                     CamType |= CameraType.SupportDome;
                                 }
@@ -208,19 +207,18 @@ namespace Selnevel.Common.NetWork
                             int value = int.Parse(registryValues[4]);
                             if (value >= 0)
                             {
-                                int bitMask = value;
                                 // 0x1 PTZ機能 ON
-                                if ((value & 0x1) == 0x1)
+                                if ((value & (int)CameraType.SupportPTZ) == (int)CameraType.SupportPTZ)
                                 {
                                     CamType |= CameraType.SupportPTZ;
                                 }
                                 // 0x2 Focus機能 ON 
-                                if ((bitMask & 0x2) == 0x2)
+                                if ((value & (int)CameraType.SupportFocus) == (int)CameraType.SupportFocus)
                                 {
                                     CamType |= CameraType.SupportFocus;
                                 }
                                 // 0x4 dome機能 ON
-                                if ((bitMask & 0x4) == 0x4)
+                                if ((value & (int)CameraType.SupportDome) == (int)CameraType.SupportDome)
                                 {
                                     CamType |= CameraType.SupportDome;
                                 }

@@ -56,9 +56,9 @@ namespace Selnevel.Common.NetWork
             if (webBrowser == null) { return null; }
 
             // これはHTMLDocumentを返すらしい
-            object oForms = (object)webBrowser.Parent;
+            object oForms = webBrowser.Parent;
 
-            if (oForms == (object)webBrowser)
+            if (oForms == webBrowser)
             {
                 return null;
             }
@@ -66,8 +66,7 @@ namespace Selnevel.Common.NetWork
             {
                 Type htmlWindow2Type = Type.GetTypeFromProgID("mhtmlfile");
                 object objWindow = htmlWindow2Type.InvokeMember("parentWindow", BindingFlags.GetProperty, null, oForms, null);
-                object hostWindow = htmlWindow2Type.InvokeMember("parent", BindingFlags.GetProperty, null, objWindow, null);
-                return hostWindow;
+                return htmlWindow2Type.InvokeMember("parent", BindingFlags.GetProperty, null, objWindow, null);
             }
             catch
             {

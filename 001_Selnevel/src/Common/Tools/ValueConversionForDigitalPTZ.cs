@@ -159,16 +159,16 @@ namespace Selnevel.Common.Tools
                 case VideoSeriesType.FullHD:
                     // Width is proportional to zoom over lens, measured on the 1920-wide
                     // reference, e.g. zoom 300 and lens 900 give 640.
-                    width = (int)Math.Round((double)(1920 * zoom) / (double)lens, MidpointRounding.AwayFromZero);
+                    width = (int)Math.Round((double)(1920 * zoom) / lens, MidpointRounding.AwayFromZero);
                     break;
 
                 case VideoSeriesType.HD720:
-                    width = (int)Math.Round((double)(1280 * zoom) / (double)lens, MidpointRounding.AwayFromZero);
+                    width = (int)Math.Round((double)(1280 * zoom) / lens, MidpointRounding.AwayFromZero);
                     break;
 
                  default:
                     // 4:3 video uses the same 1280 horizontal reference as 720p.
-                    width = (int)Math.Round((double)(1280 * zoom) / (double)lens, MidpointRounding.AwayFromZero);
+                    width = (int)Math.Round((double)(1280 * zoom) / lens, MidpointRounding.AwayFromZero);
                     break;
             }
 
@@ -226,13 +226,13 @@ namespace Selnevel.Common.Tools
                     // Pan is converted to an offset of the frame centre from the image centre.
                     // Subtracting half the width then gives the left edge, e.g. pan 0 with width
                     // 640 gives 960 - 320 = 640.
-                    return (int)Math.Round((double)(1920 * pan) / (double)lens, MidpointRounding.AwayFromZero) + (1920 / 2) - ((int)Math.Round((double)(width) / 2, MidpointRounding.AwayFromZero));
+                    return (int)Math.Round((double)(1920 * pan) / lens, MidpointRounding.AwayFromZero) + (1920 / 2) - ((int)Math.Round((double)(width) / 2, MidpointRounding.AwayFromZero));
 
                 case VideoSeriesType.HD720:
-                    return (int)Math.Round((double)(1280 * pan) / (double)lens, MidpointRounding.AwayFromZero) + (1280 / 2) - ((int)Math.Round((double)(width) / 2, MidpointRounding.AwayFromZero));
+                    return (int)Math.Round((double)(1280 * pan) / lens, MidpointRounding.AwayFromZero) + (1280 / 2) - ((int)Math.Round((double)(width) / 2, MidpointRounding.AwayFromZero));
 
                 default:
-                    return (int)Math.Round((double)(1280 * pan) / (double)lens, MidpointRounding.AwayFromZero) + (1280 / 2) - ((int)Math.Round((double)(width) / 2, MidpointRounding.AwayFromZero));
+                    return (int)Math.Round((double)(1280 * pan) / lens, MidpointRounding.AwayFromZero) + (1280 / 2) - ((int)Math.Round((double)(width) / 2, MidpointRounding.AwayFromZero));
             }
         }
 
