@@ -415,7 +415,7 @@ namespace Selnevel.SXGATools.Common.Control
             case CameraInfoParameter.BrightnessMax:
               // The capability follows the operator recorded for the upper limit entry, not its
               // value. This maximum is not passed on to the backlight control.
-              if ((int)camOperators[index] == 0)
+              if (camOperators[index] == CameraInformation.CameraOperator.Unknown)
               {
                 isControlsPossibleToUse[(int)ControlType.BacklightRevision] = true;
               }
@@ -449,7 +449,7 @@ namespace Selnevel.SXGATools.Common.Control
               break;
 
             case CameraInfoParameter.ShadeParamMax:
-              if ((int)camOperators[index] == 0)
+              if (camOperators[index] == CameraInformation.CameraOperator.Unknown)
               {
                 isControlsPossibleToUse[(int)ControlType.ShadeCorrection] = true;
               }
@@ -492,7 +492,7 @@ namespace Selnevel.SXGATools.Common.Control
               // are removed. That null is then passed on as the focus list.
               FocusControl.FocusMode[] focusModes = null;
 
-              if ((int)camOperators[index] == 0)
+              if (camOperators[index] == CameraInformation.CameraOperator.Unknown)
               {
                 isControlsPossibleToUse[(int)ControlType.Focus] = true;
               }
@@ -562,7 +562,7 @@ namespace Selnevel.SXGATools.Common.Control
             case CameraInfoParameter.ZoomLimitMax:
               // As with brightness, the capability comes from the operator of the upper limit
               // entry. Pan, tilt, shading and focus use the same rule on their last entry.
-              if ((int)camOperators[index] == 0)
+              if (camOperators[index] == CameraInformation.CameraOperator.Unknown)
               {
                 isControlsPossibleToUse[(int)ControlType.Zoom] = true;
               }
@@ -591,7 +591,7 @@ namespace Selnevel.SXGATools.Common.Control
               break;
 
             case CameraInfoParameter.PanLimitMax:
-              if ((int)camOperators[index] == 0)
+              if (camOperators[index] == CameraInformation.CameraOperator.Unknown)
               {
                 isControlsPossibleToUse[(int)ControlType.Pan] = true;
               }
@@ -620,7 +620,7 @@ namespace Selnevel.SXGATools.Common.Control
               break;
 
             case CameraInfoParameter.TiltLimitMax:
-              if ((int)camOperators[index] == 0)
+              if (camOperators[index] == CameraInformation.CameraOperator.Unknown)
               {
                 isControlsPossibleToUse[(int)ControlType.Tilt] = true;
               }

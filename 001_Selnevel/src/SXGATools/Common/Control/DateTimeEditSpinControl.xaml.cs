@@ -375,7 +375,7 @@ namespace Selnevel.SXGATools.Common.Control
         /// <returns>The date string format.Such as 00,02.(the length = 2)</returns>
         private string FormatDateToString(int value, bool isMonth)
         {
-            int dd0 = 0;
+            int maxDay = 0;
             if (isMonth)
             {
                 // The month wraps within 1..12: 13 becomes 1 and 0 becomes 12.
@@ -428,26 +428,26 @@ namespace Selnevel.SXGATools.Common.Control
                 // forms such as "02". A month held as "2" gets the 31-day limit.
                 if (this.txtMonth.Text == "02")
                 {
-                    dd0 = MAX_DAY_FEBRUARY;
+                    maxDay = MAX_DAY_FEBRUARY;
                 }
                 else if (this.txtMonth.Text == "04" || this.txtMonth.Text == "06" || this.txtMonth.Text == "09" || this.txtMonth.Text == "11")
                 {
-                    dd0 = MAX_DAY_30;
+                    maxDay = MAX_DAY_30;
                 }
                 else
                 {
-                    dd0 = MAX_DAY_31;
+                    maxDay = MAX_DAY_31;
                 }
 
                 // The day wraps within 1..length of the month. With month "04", 31 becomes 1 and 0
                 // becomes 30.
-                if (value > dd0)
+                if (value > maxDay)
                 {
                     value = ONE;
                 }
                 if (value < ONE)
                 {
-                    value = dd0;
+                    value = maxDay;
                 }
             }
             if (value < 10)

@@ -109,7 +109,7 @@ namespace Selnevel.SXGATools.Common.Control
                     {
                         // A new minimum above the current maximum first raises the maximum to
                         // match, so the range is never inverted.
-                        if ((double)(double)propValue > Control_Slider_PanControl.Maximum)
+                        if ((double)propValue > Control_Slider_PanControl.Maximum)
                         {
                             Control_Slider_PanControl.Maximum = (double)propValue;
                         }
@@ -126,7 +126,7 @@ namespace Selnevel.SXGATools.Common.Control
                     {
                         // A new maximum below the current minimum first lowers the minimum to
                         // match, mirroring the minimum case.
-                        if ((double)(double)propValue < Control_Slider_PanControl.Minimum)
+                        if ((double)propValue < Control_Slider_PanControl.Minimum)
                         {
                             Control_Slider_PanControl.Minimum = (double)propValue;
                         }

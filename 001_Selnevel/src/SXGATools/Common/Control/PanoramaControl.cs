@@ -101,7 +101,7 @@ namespace Selnevel.SXGATools.Common.Control
             }
         }
 
-        protected static readonly Color BACKGROUND_COLOR = Color.FromArgb(255, (byte)50, (byte)50, (byte)50);
+        protected static readonly Color BACKGROUND_COLOR = Color.FromArgb(255, 50, 50, 50);
         protected static readonly Color BASE_LINE_COLOR = Color.FromArgb(255, 94, 94, 94);
 
         protected MovableAreaInfo movableAreaInfo = new MovableAreaInfo();

@@ -367,18 +367,18 @@ namespace Selnevel.SXGATools.Common.Control
         /// </summary>
         protected virtual RectControl.AreaType GetAreaType(Point p)
         {
-            double north = Math.Min(this.BorderThickness + AssistThickness * 2, base.Width / 2);
-            double west = Math.Min(this.BorderThickness + AssistThickness * 2, base.Height / 2);
-            double south = Math.Max(base.Width - this.BorderThickness - AssistThickness * 2, base.Width / 2);
-            double east = Math.Max(base.Height - this.BorderThickness - AssistThickness * 2, base.Height / 2);
+            double west = Math.Min(this.BorderThickness + AssistThickness * 2, base.Width / 2);
+            double north = Math.Min(this.BorderThickness + AssistThickness * 2, base.Height / 2);
+            double east = Math.Max(base.Width - this.BorderThickness - AssistThickness * 2, base.Width / 2);
+            double south = Math.Max(base.Height - this.BorderThickness - AssistThickness * 2, base.Height / 2);
             RectControl.AreaType areaType = RectControl.AreaType.None;
-            if (p.X <= north)
+            if (p.X <= west)
             { areaType |= RectControl.AreaType.West; }
-            if (east <= p.Y)
+            if (south <= p.Y)
             { areaType |= RectControl.AreaType.South; }
-            if (south <= p.X)
+            if (east <= p.X)
             { areaType |= RectControl.AreaType.East; }
-            if (p.Y <= west)
+            if (p.Y <= north)
             { areaType |= RectControl.AreaType.North; }
 
             return areaType != RectControl.AreaType.None ? areaType : RectControl.AreaType.Inside;

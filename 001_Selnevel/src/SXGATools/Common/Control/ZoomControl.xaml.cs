@@ -241,18 +241,18 @@ namespace Selnevel.Common.Control
             if (Control_Slider_ZoomControl.Minimum != Control_Slider_ZoomControl.Maximum && DigitalZoomBoundary != 0 && Control_Slider_ZoomControl.Minimum < DigitalZoomBoundary && Control_Slider_ZoomControl.Maximum > DigitalZoomBoundary)
             {
                 // 現在のズームコントロールの単位や最大値から「デジタルズーム終了位置」を計算
-                double temp = (Control_Slider_ZoomControl.Maximum - DigitalZoomBoundary) / 3;
+                double digitalSectionLength = (Control_Slider_ZoomControl.Maximum - DigitalZoomBoundary) / 3;
 
                 // 光学ズームの最小値を保存
                 realZoomMinimum = Control_Slider_ZoomControl.Minimum;
 
                 // 「デジタルズーム終了位置」を光学ズーム最小位置に設定する.
-                Control_Slider_ZoomControl.Minimum = DigitalZoomBoundary - temp;
+                Control_Slider_ZoomControl.Minimum = DigitalZoomBoundary - digitalSectionLength;
 
                 // 1デジタルズームの実際の値.
-                scrollBarValueToDigitalZoomValueUnit = (DigitalZoomBoundary - realZoomMinimum) / temp;
+                scrollBarValueToDigitalZoomValueUnit = (DigitalZoomBoundary - realZoomMinimum) / digitalSectionLength;
                 // 1デジタルズームの画面の数値.
-                digitalZoomValueToScrollBarValueUnit = temp / (DigitalZoomBoundary - realZoomMinimum);
+                digitalZoomValueToScrollBarValueUnit = digitalSectionLength / (DigitalZoomBoundary - realZoomMinimum);
 
                 // Re-places the stored zoom in the new digital section. Values at or above the
                 // boundary keep their current slider position.

@@ -478,7 +478,7 @@ namespace Selnevel.SXGATools.Common.NetWork
 				byte[] pictureData = new byte[size];
 				byte[] buff = new byte[size];
 				Array.Clear(pictureData, 0, size);
-				int readFlag = 0;
+				int bytesRead = 0;
 				int offset = 0;
 
 				do
@@ -486,12 +486,12 @@ namespace Selnevel.SXGATools.Common.NetWork
 					// Loops until size bytes arrive or the stream ends; a single Read may return
 					// fewer bytes than asked for.
 					Array.Clear(buff, 0, size - offset);
-					readFlag = responseStream.Read(buff, 0, size - offset);
+					bytesRead = responseStream.Read(buff, 0, size - offset);
 					buff.CopyTo(pictureData, offset);
-					offset += readFlag;
+					offset += bytesRead;
 					buff = new byte[size - offset];
 
-				} while (readFlag > 0 && offset < size);
+				} while (bytesRead > 0 && offset < size);
 
 				// Trimmed to the bytes actually read; for example asking 1024 and getting 300
 				// before end of stream returns 300 bytes.

@@ -46,23 +46,23 @@ namespace Selnevel.SXGATools.Common.NetWork
                 //------------------------------
                 // COMオブジェクトを取得する
                 //------------------------------
-                IntPtr unkwn = Marshal.GetIUnknownForObject(BrowserInteropHelper.ClientSite);
+                IntPtr clientSiteUnknown = Marshal.GetIUnknownForObject(BrowserInteropHelper.ClientSite);
                 // The IServiceProvider used here is the COM interface declared in this project,
                 // not System.IServiceProvider, since QueryService is called on it.
                 IntPtr serviceProvider;
-                Guid guid = typeof(IServiceProvider).GUID;
-                Marshal.QueryInterface(unkwn, ref guid, out serviceProvider);
+                Guid serviceProviderIid = typeof(IServiceProvider).GUID;
+                Marshal.QueryInterface(clientSiteUnknown, ref serviceProviderIid, out serviceProvider);
 
                 //----------------
                 // webBrowser取得
                 //----------------
-                IServiceProvider serv1 = (IServiceProvider)Marshal.GetObjectForIUnknown(serviceProvider);
+                IServiceProvider serviceProviderObject = (IServiceProvider)Marshal.GetObjectForIUnknown(serviceProvider);
                 // The managed wrapper holds its own reference, so the raw pointer from
                 // QueryInterface is released at once.
                 Marshal.Release(serviceProvider);
                 Guid sid = SID_SWebBrowserApp;
-                Guid guid2 = typeof(IWebBrowser2).GUID;
-                IntPtr serviceAddr = serv1.QueryService(ref sid, ref guid2);
+                Guid webBrowserIid = typeof(IWebBrowser2).GUID;
+                IntPtr serviceAddr = serviceProviderObject.QueryService(ref sid, ref webBrowserIid);
 
                 try
                 {

@@ -50,14 +50,14 @@ namespace Selnevel.Common.Tools
             if (isUseFormat)
             {
                 //フォーマットを行う。
-                string[] dic = str.Split(new char[] { '.' });
-                if (dic.Length == 2 && dic[1].IndexOf('E') >= 0)
+                string[] parts = str.Split(new char[] { '.' });
+                if (parts.Length == 2 && parts[1].IndexOf('E') >= 0)
                 {
                     //指数表記の仮数部はそのまま返す。
                 }
-                else if (dic.Length == 2)
+                else if (parts.Length == 2)
                 {
-                    switch (dic[1].Length)
+                    switch (parts[1].Length)
                     {
                         case 2:
                             break;
@@ -65,7 +65,7 @@ namespace Selnevel.Common.Tools
                             str += "0";
                             break;
                         default:
-                            str = dic[0] + '.' + dic[1].Remove(2);
+                            str = parts[0] + '.' + parts[1].Remove(2);
                             break;
                     }
                 }

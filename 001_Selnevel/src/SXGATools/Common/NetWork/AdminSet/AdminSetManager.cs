@@ -530,7 +530,7 @@ namespace Selnevel.Common.NetWork.AdminSet {
 				case GetCommandResultErrorType.None:
 					// Only a successful Save checks the reboot flag. reboot=1 in the body reports
 					// RetReboot in place of RetNrml.
-					if (statusCode == 0) {
+					if (statusCode == (int)GetCommandResultErrorType.None) {
 						//正常終了
 						if (param.Equals(SaveParam) && GetRebootStatus(output) == 1) {
 							//保守サービスのリブートが発生したとき
@@ -540,11 +540,11 @@ namespace Selnevel.Common.NetWork.AdminSet {
 							code = Code.RetNrml;
 						}
 					}
-					else if (statusCode == 1) {
+					else if (statusCode == (int)GetCommandResultErrorType.ServerError) {
 						//サーバーエラー
 						code = Code.ErrServer;
 					}
-					else if (statusCode == 2) {
+					else if (statusCode == (int)GetCommandResultErrorType.SettingError) {
 						//設定処理で発生したエラー
 						code = Code.ErrSetting;
 					}
@@ -675,14 +675,13 @@ namespace Selnevel.Common.NetWork.AdminSet {
 				return GetCommandResultErrorType.NoStatusError;
 			}
 
-            int status = 0;
             GetCommandResultErrorType result = GetCommandResultErrorType.None;
 
             //処理状況の取得
-            statusCode = status = GetStatus(output);
+            statusCode = GetStatus(output);
 
             //処理結果の取得
-            switch (status) {
+            switch (statusCode) {
 				//エラー
 				case (int)GetCommandResultErrorType.ServerError:
 					//競合エラーか

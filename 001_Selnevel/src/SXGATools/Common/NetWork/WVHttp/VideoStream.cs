@@ -177,7 +177,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 
                         // ReadByte must return exactly this many bytes; a null result ends the
                         // stream with an error.
-                        byte[] imageData = ReadByte((int)sectionContentSize);
+                        byte[] imageData = ReadByte(sectionContentSize);
                         if (null == imageData)
                         {
                             break;
