@@ -2596,7 +2596,7 @@ namespace Selnevel.RecordedVideoUtility
                 }
 
                 // 録画映像データ
-                for (int fileType = 1; fileType <= 5; fileType++)
+                for (int fileType = (int)Network.WVData.ExFileParameter.ExFileType.U; fileType <= (int)Network.WVData.ExFileParameter.ExFileType.O; fileType++)
                 {
                     List<string> responseLines = (Application.Current as App).CameraCommunicator.GetExFileList(
                         new Network.WVData.ExFileParameter() { type = (Network.WVData.ExFileParameter.ExFileType)fileType },
@@ -2661,14 +2661,14 @@ namespace Selnevel.RecordedVideoUtility
                     // コーデック・記録形式毎に配列を取得し、それぞれをマネージャーに保存する。
                     foreach (BaseMovieData.CodecType codec in codecList)
                     {
-                        Dictionary<BaseMovieData.RecType, List<TimeUnitObject>> dic = null;
+                        Dictionary<BaseMovieData.RecType, List<TimeUnitObject>> unitsByRecType = null;
                         if (codec == BaseMovieData.CodecType.JPEG)
                         {
-                            dic = jpegDictionary;
+                            unitsByRecType = jpegDictionary;
                         }
                         else if (codec == BaseMovieData.CodecType.H264)
                         {
-                            dic = h264Dictionary;
+                            unitsByRecType = h264Dictionary;
                         }
 
 
@@ -2680,11 +2680,11 @@ namespace Selnevel.RecordedVideoUtility
                                 continue;
                             }
 
-                            List<TimeUnitObject> list = null;
-                            // dic is null for any codec other than JPEG or H264.
-                            if (dic.TryGetValue(recType, out list))
+                            List<TimeUnitObject> units = null;
+                            // unitsByRecType is null for any codec other than JPEG or H264.
+                            if (unitsByRecType.TryGetValue(recType, out units))
                             {
-                                foreach (TimeUnitObject item in list)
+                                foreach (TimeUnitObject item in units)
                                 {
                                     #region SDMovieデータ作成
 
@@ -2945,8 +2945,8 @@ namespace Selnevel.RecordedVideoUtility
                             int index = retDictionary[codecType].Count;
                             while (0 < index)
                             {
-                                TimeUnitObject obj = retDictionary[codecType][index - 1];
-                                if (obj.CompareTo(currentTime) < 0)
+                                TimeUnitObject previousUnit = retDictionary[codecType][index - 1];
+                                if (previousUnit.CompareTo(currentTime) < 0)
                                 {
                                     break;
                                 }
@@ -2956,21 +2956,21 @@ namespace Selnevel.RecordedVideoUtility
                         }
                     }
 
-                    RecFileInformation tmpStruct = new RecFileInformation(imageMatch.Value, dateMatch.Value);
+                    RecFileInformation recFile = new RecFileInformation(imageMatch.Value, dateMatch.Value);
 
                     // 映像数
                     if (0 < unitObj.ImageInfoList.Count)
                     {
                         // Only a repeat of the image just added is dropped. Duplicates that are
                         // not consecutive are kept.
-                        if (!unitObj.ImageInfoList[unitObj.ImageInfoList.Count - 1].Equals(tmpStruct))
+                        if (!unitObj.ImageInfoList[unitObj.ImageInfoList.Count - 1].Equals(recFile))
                         {
-                            unitObj.ImageInfoList.Add(tmpStruct);
+                            unitObj.ImageInfoList.Add(recFile);
                         }
                     }
                     else
                     {
-                        unitObj.ImageInfoList.Add(tmpStruct);
+                        unitObj.ImageInfoList.Add(recFile);
                     }
                 }
             }
@@ -4163,24 +4163,24 @@ namespace Selnevel.RecordedVideoUtility
                 return;
             }
 
-            for (int index1 = 0; index1 < this.Control_ListView_MovieList.Items.Count; index1++)
+            for (int rowIndex = 0; rowIndex < this.Control_ListView_MovieList.Items.Count; rowIndex++)
             {
                 if (imageIdList.Count <= 0)
                 {
                     break;
                 }
 
-                IndexData temp = (IndexData)this.Control_ListView_MovieList.Items[index1];
+                IndexData rowData = (IndexData)this.Control_ListView_MovieList.Items[rowIndex];
 
-                if ((temp.SDIndexData != null) && (temp.SDIndexData.ImageList != null) && (temp.SDIndexData.ImageList.Count > 0))
+                if ((rowData.SDIndexData != null) && (rowData.SDIndexData.ImageList != null) && (rowData.SDIndexData.ImageList.Count > 0))
                 {
-                    for (int index2 = 0; index2 < temp.SDIndexData.ImageList.Count; index2++)
+                    for (int imageIndex = 0; imageIndex < rowData.SDIndexData.ImageList.Count; imageIndex++)
                     {
                         // Each matched ID is removed from the list of pending IDs. The outer loop
                         // stops early once all have been assigned to rows.
-                        if (imageIdList.RemoveAll(x => (x.ID == temp.SDIndexData.ImageList[index2].ID)) > 0) 
+                        if (imageIdList.RemoveAll(x => (x.ID == rowData.SDIndexData.ImageList[imageIndex].ID)) > 0) 
                         {
-                            temp.IsOverwrite = true;
+                            rowData.IsOverwrite = true;
                         }
                     }
                 }
@@ -4715,10 +4715,10 @@ namespace Selnevel.RecordedVideoUtility
                         {
                             //入力値チェック
                             if(this.Control_UserControl_LoginControl.IsProxyAuthVersion){
-                                int num = 0;
+                                int port = 0;
                                 // In the proxy-auth layout the port is required to be 1 to 65535.
                                 // Anything else reopens the login.
-                                if (!int.TryParse(this.Control_UserControl_LoginControl.PortNumber, out num ) || num < 1 || 65535 < num ) {
+                                if (!int.TryParse(this.Control_UserControl_LoginControl.PortNumber, out port ) || port < 1 || 65535 < port ) {
                                     RecordedVideoUtilityMessageBox.ShowMessage((Application.Current as App).MsgBoxEx, RecordedVideoUtilityMessageBox.MessageCode.Warning_CouldNotConnect);
                                     this.Control_UserControl_LoginControl.Open();
                                     return;

@@ -20,37 +20,37 @@ namespace Selnevel.RecordedVideoUtility.Control
         /// Control_Button_Apply_Click can invoke them directly.
         /// </summary>
         public delegate void ApplyDelegate(object sender, RoutedEventArgs e);
-        private ApplyDelegate da;
+        private ApplyDelegate applyHandlers;
         public event ApplyDelegate Apply
         {
             add
             {
                 // Lock-free add: retry until no other thread replaced the delegate between the
                 // read and the CompareExchange, so a concurrent add or remove is never lost.
-                ApplyDelegate store = da;
+                ApplyDelegate store = applyHandlers;
                 ApplyDelegate comparand;
                 do
                 {
                     comparand = store;
                     ApplyDelegate wantBeStore = comparand;
                     wantBeStore += value;
-                    // CompareExchange returns the value actually found in da; if it differs from
+                    // CompareExchange returns the value actually found in applyHandlers; if it differs from
                     // comparand another thread won, and the loop rebuilds from that fresh value.
-                    store = System.Threading.Interlocked.CompareExchange(ref da, wantBeStore, comparand);
+                    store = System.Threading.Interlocked.CompareExchange(ref applyHandlers, wantBeStore, comparand);
                 } while (store != comparand);
             }
             remove
             {
                 // Same retry loop as add; removing a handler that was never added leaves the
                 // delegate unchanged and the loop still ends after one pass.
-                ApplyDelegate store = da;
+                ApplyDelegate store = applyHandlers;
                 ApplyDelegate comparand;
                 do
                 {
                     comparand = store;
                     ApplyDelegate wantBeStore = comparand;
                     wantBeStore -= value;
-                    store = System.Threading.Interlocked.CompareExchange(ref da, wantBeStore, comparand);
+                    store = System.Threading.Interlocked.CompareExchange(ref applyHandlers, wantBeStore, comparand);
                 } while (store != comparand);
             }
         }
@@ -191,11 +191,11 @@ namespace Selnevel.RecordedVideoUtility.Control
         /// <param name="e">イベント引数</param>
         private void Control_Button_Apply_Click(object sender, RoutedEventArgs e)
         {
-            // Copying da to a local before the null test would avoid a race with a concurrent
+            // Copying applyHandlers to a local before the null test would avoid a race with a concurrent
             // remove; here the field is read twice.
-            if (da != null)
+            if (applyHandlers != null)
             {
-                da(this, e);
+                applyHandlers(this, e);
             }
         }
 

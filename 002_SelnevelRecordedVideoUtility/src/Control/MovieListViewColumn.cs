@@ -73,14 +73,14 @@ namespace Selnevel.RecordedVideoUtility.Control
             // A null sender or a header that is not a GridViewColumnHeader throws when the header
             // style is set, so Header must be a GridViewColumnHeader before SortDirection is
             // assigned.
-            MovieListViewColumn cbView = o as MovieListViewColumn;
+            MovieListViewColumn column = o as MovieListViewColumn;
             // The style is first reset to the plain header and only replaced by an arrow style
             // when the new value is non-null, so clearing SortDirection removes the arrow.
-            ResetSortDirectionArrow(cbView);
+            ResetSortDirectionArrow(column);
 
             if (e.NewValue != null)
             {
-                setSortDirectionArrow(cbView);
+                setSortDirectionArrow(column);
             }
         }
 

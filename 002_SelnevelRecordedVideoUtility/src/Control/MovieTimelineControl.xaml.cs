@@ -37,7 +37,7 @@ namespace Selnevel.RecordedVideoUtility.Control
             }
             set
             {
-                Control_Slider_Timeline.Minimum = (double)value;
+                Control_Slider_Timeline.Minimum = value;
             }
         }
 
@@ -54,7 +54,7 @@ namespace Selnevel.RecordedVideoUtility.Control
             }
             set
             {
-                Control_Slider_Timeline.Maximum = (double)value;
+                Control_Slider_Timeline.Maximum = value;
             }
         }
 
@@ -84,7 +84,7 @@ namespace Selnevel.RecordedVideoUtility.Control
                 }
                 else
                 {
-                    Control_Slider_Timeline.Value = (double)value;
+                    Control_Slider_Timeline.Value = value;
                 }
                 // Setting the value from code raises ValueChanged too, unless the thumb is being
                 // dragged at that moment.

@@ -32,16 +32,16 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                 if (base.Connect("-wvhttp-01-/info.cgi",
                     requestSetting != null ? requestSetting : new RequestSettings()))
                 {
-                    string tempStr = string.Empty;
+                    string line = string.Empty;
                     // The loop ends on the first empty line, so later lines in the response are
                     // never read.
-                    while (string.Empty != (tempStr = base.ReadLine()))
+                    while (string.Empty != (line = base.ReadLine()))
                     {
-                        if (tempStr.StartsWith("s.hardware.id:="))
+                        if (line.StartsWith("s.hardware.id:="))
                         {
                             // If the key appears more than once, the last value wins; with no
                             // match the result stays empty.
-                            strResult = tempStr.Replace("s.hardware.id:=", string.Empty);
+                            strResult = line.Replace("s.hardware.id:=", string.Empty);
                         }
                     }
                 }
@@ -63,16 +63,16 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
             {
                 if (base.Connect("-wvhttp-01-/info.cgi", requestSetting != null ? requestSetting : new RequestSettings()))
                 {
-                    string sTemp = string.Empty;
-                    while (string.Empty != (sTemp = base.ReadLine()))
+                    string line = string.Empty;
+                    while (string.Empty != (line = base.ReadLine()))
                     {
                         // Both prefixes are six characters long, so removing "f.sd:=".Length
                         // strips either one, e.g. "f.sd:=1" gives 1.
-                        if (sTemp.StartsWith("f.sd:=") || sTemp.StartsWith("f.sd=="))
+                        if (line.StartsWith("f.sd:=") || line.StartsWith("f.sd=="))
                         {
                             // int.Parse throws on a non-numeric value; the exception passes to the
                             // caller after Disconnect.
-                            iSDStatus = int.Parse(sTemp.Remove(0, "f.sd:=".Length));
+                            iSDStatus = int.Parse(line.Remove(0, "f.sd:=".Length));
                         }
                     }
                 }

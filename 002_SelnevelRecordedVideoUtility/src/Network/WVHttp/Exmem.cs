@@ -301,21 +301,21 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                     }
                     else
                     {
-                        // In the single-body form, rets[0] is the status and the rest are names.
+                        // In the single-body form, responseLines[0] is the status and the rest are names.
                         // An empty body leaves ret normal and the list empty.
-                        string tempStr = ReadString(int.Parse(GetResponseHeader("Content-Length")));
+                        string responseText = ReadString(int.Parse(GetResponseHeader("Content-Length")));
 
-                        if (!string.IsNullOrEmpty(tempStr))
+                        if (!string.IsNullOrEmpty(responseText))
                         {
-                            string[] rets = tempStr.Split(new char[] { '\r', '\n' },
+                            string[] responseLines = responseText.Split(new char[] { '\r', '\n' },
                                 StringSplitOptions.RemoveEmptyEntries);
 
                             int resultCount = 0;
-                            if ((ret = GetErrorCode(rets[0])) == ErrorCode.CODE_NORMAL)
+                            if ((ret = GetErrorCode(responseLines[0])) == ErrorCode.CODE_NORMAL)
                             {
-                                for (int i = 1; i < rets.Length; ++i)
+                                for (int i = 1; i < responseLines.Length; ++i)
                                 {
-                                    resultList.Add(rets[i]);
+                                    resultList.Add(responseLines[i]);
                                     resultCount++;
                                 }
                                 if (worker != null)
@@ -383,11 +383,11 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                         return false;
                     }
 
-                    string tempStr = data.ResponseResult as string;
-                    string[] rets = tempStr.Split(new char[] { '\n' });
-                    if (rets.Length > 0)
+                    string responseText = data.ResponseResult as string;
+                    string[] responseLines = responseText.Split(new char[] { '\n' });
+                    if (responseLines.Length > 0)
                     {
-                        ExmemResponce.ResponceCode code = ExmemResponce.GetResponceCode(rets[0]);
+                        ExmemResponce.ResponceCode code = ExmemResponce.GetResponceCode(responseLines[0]);
                         switch (code)
                         {
                             case ExmemResponce.ResponceCode.CODE_GET_JPEG_ERROR:
@@ -427,11 +427,11 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                     return false;
                 }
 
-                string tempStr = data.ResponseResult as string;
-                string[] rets = tempStr.Split(new char[] { '\n' });
-                if (rets.Length > 0)
+                string responseText = data.ResponseResult as string;
+                string[] responseLines = responseText.Split(new char[] { '\n' });
+                if (responseLines.Length > 0)
                 {
-                    if (ExmemResponce.GetResponceCode(rets[0]) == ExmemResponce.ResponceCode.CODE_NORMAL)
+                    if (ExmemResponce.GetResponceCode(responseLines[0]) == ExmemResponce.ResponceCode.CODE_NORMAL)
                     {
                         return true;
                     }
@@ -464,11 +464,11 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                     return false;
                 }
 
-                string tempStr = data.ResponseResult as string;
-                string[] rets = tempStr.Split(new char[] { '\n' });
-                if (rets.Length > 0)
+                string responseText = data.ResponseResult as string;
+                string[] responseLines = responseText.Split(new char[] { '\n' });
+                if (responseLines.Length > 0)
                 {
-                    if (ExmemResponce.GetResponceCode(rets[0]) == ExmemResponce.ResponceCode.CODE_NORMAL)
+                    if (ExmemResponce.GetResponceCode(responseLines[0]) == ExmemResponce.ResponceCode.CODE_NORMAL)
                     {
                         return true;
                     }

@@ -97,7 +97,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
         /// </summary>
         public long GetAddMaxSize()
         {
-            return Math.Max((long)uint.MaxValue - this.fileSize, 0);
+            return Math.Max(uint.MaxValue - this.fileSize, 0);
         }
 
         /// <summary>
