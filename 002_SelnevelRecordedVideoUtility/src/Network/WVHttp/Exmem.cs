@@ -236,14 +236,14 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                             // Reset for each part: the first line of every part is a status line,
                             // not a file name.
                             bool status = false;
-                            // ReadLine gives an empty line at the end of the response, so a
-                            // stream closed without its closing boundary ends here.
-                            if ((line = ReadLine()).Length == 0 && IsEndOfStream)
+                            // Blank lines between parts are skipped. A stream closed without its
+                            // closing boundary ends the loop at the end of the response.
+                            if (string.IsNullOrEmpty(line = ReadLine()))
                             {
-                                break;
-                            }
-                            else if (line.Length == 0)
-                            {
+                                if (IsEndOfStream)
+                                {
+                                    break;
+                                }
                                 continue;
                             }
                             else
