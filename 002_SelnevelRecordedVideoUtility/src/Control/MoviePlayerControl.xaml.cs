@@ -355,6 +355,9 @@ namespace Selnevel.RecordedVideoUtility.Control
             }
 
             int sliderIndex = 0;
+            // Before the switch, the slider value was a frame index; it is read before Maximum
+            // changes, which would pull it down.
+            int prevValue = Control_Slider_Timeline.Value;
             // In real-time mode the slider counts 100 ms units of recording time, not frame
             // indexes.
             if (CurrentIndexData.IndexData.LocalExist == IndexData.DownloadedType.COMPLETE && CurrentIndexData.IndexData.LocalIndexData != null && CurrentIndexData.IndexData.LocalIndexData.ImageList.Count > 0)
@@ -369,8 +372,7 @@ namespace Selnevel.RecordedVideoUtility.Control
                 }
                 else
                 {
-                    // Before the switch, the slider value was a frame index.
-                    sliderIndex = Control_Slider_Timeline.Value;
+                    sliderIndex = prevValue;
                     if (sliderIndex == 0)
                     {
                         Control_Slider_Timeline.Value = 0;
@@ -402,7 +404,7 @@ namespace Selnevel.RecordedVideoUtility.Control
                 }
                 else
                 {
-                    sliderIndex = Control_Slider_Timeline.Value;
+                    sliderIndex = prevValue;
                     if (sliderIndex == 0)
                     {
                         Control_Slider_Timeline.Value = 0;
@@ -451,7 +453,7 @@ namespace Selnevel.RecordedVideoUtility.Control
                     }
                     else
                     {
-                        item = CurrentIndexData.IndexData.LocalIndexData.ImageList.Find(x => x.TimeSpan >= prevValue - 1);
+                        item = CurrentIndexData.IndexData.LocalIndexData.ImageList.Find(x => x.TimeSpan > prevValue - 1);
                     }
                     // IndexOf returns -1 when no frame was found.
                     Control_Slider_Timeline.Value = CurrentIndexData.IndexData.LocalIndexData.ImageList.IndexOf(item);
@@ -1474,6 +1476,7 @@ namespace Selnevel.RecordedVideoUtility.Control
             // Playback resumes after a drag only if play was active, judged by the button style.
             if (!playerTimer.IsEnabled && Control_Button_PlayAndStop.Style == (Style)FindResource("PlayAndStopButtonInPlay"))
             {
+                basetick = Environment.TickCount;
                 playerTimer.Start();
             }
         }
@@ -1855,7 +1858,7 @@ namespace Selnevel.RecordedVideoUtility.Control
                         {
                             // The start time is inserted just after the last "\-", giving the name
                             // under which the clip would be saved.
-                            int filePosition = path.IndexOf("\\-");
+                            int filePosition = path.LastIndexOf("\\-");
                             DateTime firstDateTime = this.h264DecoderManager.GetVideoStartTime();
                             string correctPath = path.Insert(filePosition + 1, UtilFunction.DateTimeToString(firstDateTime, (string)((App)System.Windows.Application.Current).FindResource("Format_Snapshot")));
                             // The file is downloaded again when the decoder lacks this ID or the
@@ -1913,7 +1916,7 @@ namespace Selnevel.RecordedVideoUtility.Control
                                                 {
                                                     try
                                                     {
-                                                        int filePosition = path.IndexOf("\\-");
+                                                        int filePosition = path.LastIndexOf("\\-");
                                                         DateTime firstDateTime = this.h264DecoderManager.GetVideoStartTime();
                                                         path = path.Insert(filePosition + 1, UtilFunction.DateTimeToString(firstDateTime, (string)((App)System.Windows.Application.Current).FindResource("Format_Snapshot")));
                                                         if (File.Exists(path))
