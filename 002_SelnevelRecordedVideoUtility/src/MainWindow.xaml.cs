@@ -361,7 +361,8 @@ namespace Selnevel.RecordedVideoUtility
                 return false;
             }
 
-            if (ret == Selnevel.RecordedVideoUtility.Network.WVHttp.Exmem.ErrorCode.CODE_ERROR_501 || ret == Selnevel.RecordedVideoUtility.Network.WVHttp.Exmem.ErrorCode.CODE_ERROR_205)
+            // Any other error (501, 205, or 400 for a timeout or HTTP error) is a failed connection.
+            if (ret != Selnevel.RecordedVideoUtility.Network.WVHttp.Exmem.ErrorCode.CODE_NORMAL)
             {
                 (Application.Current as App).CameraCommunicator.UnlockExMem();
                 this.Dispatcher.Invoke((Action)(() =>
@@ -3685,11 +3686,8 @@ namespace Selnevel.RecordedVideoUtility
                 else
                 {
                     H264DeoderUtility.FreeDecLib();
+                    this.H264EnableEulaClosed(EulaConfResult.Success);
                 }
-
-                // Runs on both paths so that the registry value, the overlay and the player's
-                // checkbox state are always refreshed.
-                this.H264EnableEulaClosed(EulaConfResult.Success);
             }
 
         }
@@ -3844,7 +3842,7 @@ namespace Selnevel.RecordedVideoUtility
                     {
                         this.Control_Button_ConvertMov.IsEnabled = true;
                     }
-                    else
+                    else if (seldata.SDCardExist)
                     {
                         this.Control_Button_Donwload.IsEnabled =
                            !this.isDowonloading && !this.isDeleting;
