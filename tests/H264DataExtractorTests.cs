@@ -48,6 +48,9 @@ namespace Selnevel.Tests
             {
                 Assert.True(extractor.AnalyzeMoov(WithBoxInMoov(crtm)));
                 Assert.Equal(Start.AddMilliseconds(250), extractor.VideoStartTime);
+                H264DataExtractorBase.Frame[] frames;
+                Assert.True(extractor.GetVideoFrame(out frames));
+                Assert.Equal(extractor.VideoStartTime, frames[0].Time);
                 Assert.True(extractor.AnalyzeMoov(WithBoxInMoov(other)));
                 Assert.Equal(Start, extractor.VideoStartTime);
             }
@@ -77,11 +80,12 @@ namespace Selnevel.Tests
         public void GetVideoFrameReturnsTheClipSamples()
         {
             // The second buffer's stco offset points past the data, as in a clip cut out of a
-            // stream: the samples are then read back to back from mdat.
+            // stream: the samples are then read back to back from mdat. The third holds the
+            // samples in two chunks with other data between them.
             byte[] cut = (byte[])Clip.Clone();
             int stco = IndexOf(cut, "stco");
             cut[stco + 12] = 0x7F;
-            foreach (byte[] data in new[] { Clip, cut })
+            foreach (byte[] data in new[] { Clip, cut, InTwoChunks() })
             {
                 using (var extractor = new H264DataExtractor())
                 {
@@ -134,6 +138,23 @@ namespace Selnevel.Tests
                 Assert.True(extractor.IsMdat(mdat));
                 Assert.False(extractor.IsMdat(moof));
             }
+        }
+
+        // The clip with its samples in two chunks of six and 20 bytes of other data between
+        // them: stsc gives six samples a chunk, stco ends (at 5266) with the second chunk's
+        // offset, and the boxes around them grow (no size's low byte carries).
+        private static byte[] InTwoChunks()
+        {
+            int split = (int)PacketPos[6];
+            byte[] data = Clip.Take(split).Concat(Enumerable.Repeat((byte)0xAA, 20)).Concat(Clip.Skip(split).Take(5266 - split))
+                .Concat(new byte[] { 0, 0, (byte)((split + 20) >> 8), (byte)(split + 20) }).Concat(Clip.Skip(5266)).ToArray();
+            foreach (string type in new[] { "mdat", "moov", "trak", "mdia", "minf", "stbl", "stco" })
+            {
+                data[IndexOf(data, type) - 1] += (byte)(type == "mdat" ? 20 : 4);
+            }
+            data[IndexOf(data, "stsc") + 19] = 6;
+            data[IndexOf(data, "stco") + 11] = 2;
+            return data;
         }
 
         private static byte[] WithAvcCSize(byte size)

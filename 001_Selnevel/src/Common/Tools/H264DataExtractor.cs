@@ -512,7 +512,7 @@ namespace Selnevel.Common.Tools
             }
             Track track = h264Data.Tracks[0];
             Sample[] samples = track.Samples;
-            DateTime time = track.CreationTime;
+            DateTime time = VideoStartTime;
             // Frames are built for SampleCount entries, so the sample table must hold at least
             // that many.
             if (samples.Length == 0 || samples.Length < track.SampleCount || samples[0] == null)
@@ -527,15 +527,21 @@ namespace Selnevel.Common.Tools
             {
                 chunkOffsetExtend = Seek(h264Data.Data, 0, "mdat");
             }
-            // With correct offsets, only the first sample's chunk offset is used; the following
-            // samples are assumed to lie back to back after it.
-            long chunkOffset = samples[0].ChunkOffset;
+            // With correct offsets, samples lie back to back within a chunk, and each new chunk
+            // starts at its own offset.
+            long chunkStart = samples[0].ChunkOffset;
+            long chunkOffset = chunkStart;
             for (int i = 0; i < track.SampleCount; i++)
             {
                 // A null sample leaves a null entry in the result array and does not advance the
                 // time or the offset.
                 if (samples[i] != null)
                 {
+                    if (samples[i].ChunkOffset != chunkStart)
+                    {
+                        chunkStart = samples[i].ChunkOffset;
+                        chunkOffset = chunkStart;
+                    }
                     long sampleSize = samples[i].SampleSize;
                     long readOffset = track.IsCorrectChunkOffset ? chunkOffset : chunkOffsetExtend;
                     // These bounds checks stop the copy below from reading past the end of the
@@ -574,8 +580,6 @@ namespace Selnevel.Common.Tools
                             return false;
                         }
                     }
-                    // Frame times add up from the track creation time, without the millisecond
-                    // part that VideoStartTime applies.
                     time = time.AddMilliseconds(duration);
                 }
             }
