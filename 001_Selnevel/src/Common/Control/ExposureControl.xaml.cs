@@ -262,9 +262,9 @@ namespace Selnevel.Common.Control
                     }
                     // The slider is snapped to an even position that is twice the floored half of
                     // the camera value. For example, 3 gives offset 1 and slider 2, and -3 gives
-                    // offset -2 and slider -4. currentAEBrightness keeps the camera's value, not
-                    // the snapped position.
-                    Control_Slider_Brightness.Value = offset * 2;
+                    // offset -2 and slider -4. The held value is set with the slider so that
+                    // releasing the slider without moving it sends nothing.
+                    Control_Slider_Brightness.Value = currentAEBrightness = offset * 2;
                   });
               }
               break;

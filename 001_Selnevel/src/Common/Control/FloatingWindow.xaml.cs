@@ -1280,18 +1280,19 @@ namespace Selnevel.Common.Control
         private void Control_Rectangle_Title_MouseMove(object sender, MouseEventArgs e)
         {
             // ドラッグ状態であれば
-            if (this.windowState == WindowState.Draging && (Application.Current != null) && (Application.Current.MainWindow != null) && (Application.Current.MainWindow.Content is Page) && (((Page)Application.Current.MainWindow.Content).Content is ScrollViewer))
+            if (this.windowState == WindowState.Draging && (Application.Current != null) && (Application.Current.MainWindow != null) && (Application.Current.MainWindow.Content is Page))
             {
                 //ドラッグ中にスクロールするので、ここには空白を発生させない為に、ドラッグ中にスクロール数値を反映する事
                 Point relativePoint = new Point(double.NaN, double.NaN);
                 relativePoint = e.GetPosition((Page)Application.Current.MainWindow.Content);
+                ScrollViewer scrollViewer = ((Page)Application.Current.MainWindow.Content).Content as ScrollViewer;
 
-                // Dragging only moves the panel when the page content is a ScrollViewer. The
-                // scroll offsets are added because the host grid scrolls with the page. The margin
+                // When the page content is a ScrollViewer, the scroll offsets are added because
+                // the host grid scrolls with the page; with the grid itself they are 0. The margin
                 // never goes below -border, so the panel cannot be dragged off the top or left.
                 if (!double.IsNaN(relativePoint.X) && !double.IsNaN(relativePoint.Y))
                 {
-                    this.Margin = new Thickness(Math.Max(((relativePoint.X - this.clickPointForDrag.X) + ((ScrollViewer)((Page)Application.Current.MainWindow.Content).Content).HorizontalOffset), (0 - this.Control_Border_FloatingWindow.BorderThickness.Left)), Math.Max(((relativePoint.Y - this.clickPointForDrag.Y) + ((ScrollViewer)((Page)Application.Current.MainWindow.Content).Content).VerticalOffset), (0 - this.Control_Border_FloatingWindow.BorderThickness.Top)), (0 - this.Control_Border_FloatingWindow.BorderThickness.Right), (0 - this.Control_Border_FloatingWindow.BorderThickness.Bottom));
+                    this.Margin = new Thickness(Math.Max(((relativePoint.X - this.clickPointForDrag.X) + (scrollViewer != null ? scrollViewer.HorizontalOffset : 0)), (0 - this.Control_Border_FloatingWindow.BorderThickness.Left)), Math.Max(((relativePoint.Y - this.clickPointForDrag.Y) + (scrollViewer != null ? scrollViewer.VerticalOffset : 0)), (0 - this.Control_Border_FloatingWindow.BorderThickness.Top)), (0 - this.Control_Border_FloatingWindow.BorderThickness.Right), (0 - this.Control_Border_FloatingWindow.BorderThickness.Bottom));
                 }
             }
         }

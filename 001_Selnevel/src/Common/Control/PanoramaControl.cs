@@ -679,10 +679,10 @@ namespace Selnevel.Common.Control
                         double panMin = movableAreaInfo.PanMin - movableAreaInfo.ZoomMax / 2;
                         // ZoomMax / 2 is integer division before conversion to double. Example:
                         // PanMin -17000 and ZoomMax 6000 give panMin -20000. A view Left of -22000
-                        // gives (-22000 + 20000) / -20000 = 0.1, so with Width and orginalWidth
-                        // both 400 the width becomes 400 - 40 = 360. Dividing by a negative panMin
-                        // flips the sign.
-                        this.Width = orginalWidth - (int)(this.Width * (panoramaView.Left - panMin) / panMin);
+                        // gives (-22000 + 20000) / -20000 = 0.1, so with an orginalWidth of 400 the
+                        // width becomes 400 - 40 = 360 on every update. Dividing by a negative
+                        // panMin flips the sign.
+                        this.Width = orginalWidth - (int)(orginalWidth * (panoramaView.Left - panMin) / panMin);
                         // Rounds an odd width up to even, e.g. 361 becomes 362.
                         this.Width += (int)this.Width % 2;
                         this.clipCtrlRect = new Rect(0, 0, this.Width, this.Height);

@@ -155,11 +155,12 @@ namespace Selnevel.Common.Control
                                 isControlRight = ((string)values[i]).Contains("enabled");
                                 SetControlEnable();
 
-                                if (ControlTilt != null && isControlRight)
+                                if (ControlTilt != null && isControlRight && tilt != int.MinValue && pan != int.MinValue)
                                 {
                                     ControlCameraParameter controlCameraParam = null;
                                     // Index 0 is handled before index 3, so this uses the tilt
-                                    // from an earlier update. A tilt past +/-9000 is folded back
+                                    // from an earlier update; an unset tilt or pan is never
+                                    // folded or sent. A tilt past +/-9000 is folded back
                                     // and pan is shifted by 18000 toward the other sign. For
                                     // example, tilt 10000 becomes 8000, tilt -10000 becomes -8000,
                                     // pan 3000 becomes -15000 and pan -3000 becomes 15000.

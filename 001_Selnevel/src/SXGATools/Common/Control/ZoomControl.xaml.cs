@@ -322,9 +322,8 @@ namespace Selnevel.Common.Control
 
         private void Control_Slider_ZoomControl_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-            // The command goes out on key release, so holding a key sends only once. Left and
-            // Right also send, though they do not move the slider.
-            if (e.Key == Key.Up || e.Key == Key.Left || e.Key == Key.Down || e.Key == Key.Right)
+            // The command goes out on key release, so holding a key sends only once.
+            if (e.Key == Key.Up || e.Key == Key.Down)
             {
                 ControlCameraZoom(null, null);
             }
@@ -362,14 +361,12 @@ namespace Selnevel.Common.Control
                         Control_Slider_ZoomControl.Value = zoomValue;
                     }
                 }
-            }
 
-            // マウスホールイベントはマウス移動イベントと違い、短時間で連続的に発生することが無い（かつマウスホールを続けて回してもひとつづつ）ので、最後のイベントから0.4秒経過したら、
-            // 発生したと判定し、Zoom変更値をカメラにコマンドを送る.
-            checkZoomTimer.Stop();
-            // The timer is restarted even when the slider is disabled, so a wheel event on a
-            // disabled control still sends the current zoom after 400 ms.
-            checkZoomTimer.Start();
+                // マウスホールイベントはマウス移動イベントと違い、短時間で連続的に発生することが無い（かつマウスホールを続けて回してもひとつづつ）ので、最後のイベントから0.4秒経過したら、
+                // 発生したと判定し、Zoom変更値をカメラにコマンドを送る.
+                checkZoomTimer.Stop();
+                checkZoomTimer.Start();
+            }
         }
 
         /// <summary>
