@@ -35,6 +35,8 @@ namespace Selnevel.Tests
                 int width = ValueConversionForDigitalPTZ.ZoomToWidth(zoom, lens, series);
                 Assert.InRange(ValueConversionForDigitalPTZ.WidthToZoom(width, lens, series) - zoom, -step / 2 - 1, step / 2 + 1);
             }
+            // A width of 192, halfway between the crop widths 128 and 256, goes up.
+            Assert.Equal(256, ValueConversionForDigitalPTZ.ZoomToWidth(192 * lens / reference, lens, series));
             Assert.Equal(640, ValueConversionForDigitalPTZ.ZoomToWidth(lens, lens, series));
             Assert.Equal(128, ValueConversionForDigitalPTZ.ZoomToWidth(1, lens, series));
             Assert.Equal(int.MinValue, ValueConversionForDigitalPTZ.ZoomToWidth(100, 0, series));

@@ -179,9 +179,9 @@ namespace Selnevel.Common.Tools
         {
             //128の倍数だけを取り出し、四捨五入する
             int roundedWidth = (width / GetCropImageUnitWidth(videoSeries)) * GetCropImageUnitWidth(videoSeries);
-            // This rounds to the nearest multiple of the unit, and an exact tie stays on the lower
-            // multiple. For example, 200 becomes 256, while 192 becomes 128.
-            if ((roundedWidth + GetCropImageUnitWidth(videoSeries)) - width < width - roundedWidth)
+            // This rounds to the nearest multiple of the unit, and an exact tie goes up. For
+            // example, 200 and 192 become 256.
+            if ((roundedWidth + GetCropImageUnitWidth(videoSeries)) - width <= width - roundedWidth)
             {
                 roundedWidth += GetCropImageUnitWidth(videoSeries);
             }

@@ -568,12 +568,12 @@ namespace Selnevel.Common.NetWork.AdminSet {
 			}
 
 			if (isAbort) {
-				// An abort does not hide a Save that finished normally. The flag is also left set
-				// in that case, so the next result becomes RetAbort.
+				// An abort does not hide a Save that finished normally. The flag is spent by this
+				// result in both cases.
 				if (!param.Equals(SaveParam) || code != Code.RetNrml) {
 					code = Code.RetAbort;
-					isAbort = false;
 				}
+				isAbort = false;
 			}
 
 			// If the matching callback is null, the else-if chain goes on to later branches. Open,

@@ -295,13 +295,13 @@ namespace Selnevel.Common.NetWork.WVHttp
         }
 
         /// <summary>
-        /// Returns 0 when the timestamp does not parse, because TryParse overwrites the -1 default.
+        /// The camera writes a period whatever the PC's culture. Returns -1 when the timestamp
+        /// does not parse.
         /// </summary>
         public double GetLastTimestampDouble()
         {
-            double result = -1;
-            double.TryParse(this.lastContents.Timestamp, out result);
-            return result;
+            double result;
+            return Selnevel.Common.Tools.DoubleForVBAdminTools.TryParse(this.lastContents.Timestamp, out result) ? result : -1;
         }
 
         /// <summary>
@@ -424,9 +424,8 @@ namespace Selnevel.Common.NetWork.WVHttp
                 {
                     string[] elemStr = str.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
-                    // A single number does not form an int[]; at least two comma-separated values
-                    // are needed, for example "1,2".
-                    if (elemStr.Length > 1)
+                    // One or more comma-separated values, for example "30" or "1,2".
+                    if (elemStr.Length > 0)
                     {
                         int[] elemInt = new int[elemStr.Length];
                         for (int i = 0; i < elemStr.Length; i++)
