@@ -98,6 +98,9 @@ namespace Selnevel.Tests
             Assert.Equal(5250, Wait<ControlCameraParameter>(set => { first.ControlCameraCompleted = p => set(p); first.ControlCamera(new ControlCameraParameter { Pan = "v+50" }); }).ResultPan);
             for (DateTime end = DateTime.Now.AddSeconds(10); DateTime.Now < end && !info.Last().SequenceEqual(new object[] { "enabled", 5250, -9000, 1000 }); changed.WaitOne(1000)) { }
             Assert.Equal(new object[] { "enabled", 5250, -9000, 1000 }, info.Last());
+            // A raw handler added now gets the next part alone, not the parts read before it.
+            string raw = Wait<string>(set => { first.GetCameraInformationRawStreamCompleted = r => set(r); first.ControlCamera(new ControlCameraParameter { Zoom = "2000" }); });
+            Assert.Single(raw.Split('\n'), l => l.StartsWith("timestamp="));
             first.StopGetCameraInformationStream();
 
             // After a yield the other client gets the right.

@@ -1568,6 +1568,11 @@ namespace Selnevel.RecordedVideoUtility
                                     // 取得データをファイルに書き込む処理が重いので、キューが減るまで待機する
                                     while (recordedFileDataQueue.Count > GET_DEFAULT_ZIP_COUNT)
                                     {
+                                        if (!backgroundWorkerRecordedFileSave.IsBusy)
+                                        {
+                                            args.Result = this.recordedFileSaveWorkerError;
+                                            return;
+                                        }
                                         // 100ミリ秒ごとに比較する
                                         Thread.Sleep(100);
                                     }
@@ -2282,8 +2287,8 @@ namespace Selnevel.RecordedVideoUtility
             {
                 string rootDrv = Path.GetPathRoot(path).Replace("\\", "");
 
-                StringBuilder sb = new StringBuilder();
                 int length = 1024;
+                StringBuilder sb = new StringBuilder(length);
                 // An unmapped local drive leaves sb empty, so the path is returned unchanged.
                 MainWindow.WNetGetConnection(rootDrv, sb, ref length);
                 if (0 < sb.Length)

@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Interop;
 using Selnevel.Common.Tools;
@@ -119,7 +120,7 @@ namespace Selnevel.Common.NetWork
                         UserName = registryValues[0];
                         try
                         {
-                            Password = encoding.GetString(Convert.FromBase64String(registryValues[1]));
+                            Password = UnprotectPassword(registryValues[1]);
                         }
                         catch (FormatException)
                         {
@@ -170,7 +171,7 @@ namespace Selnevel.Common.NetWork
                         ProxyUserName = registryValues[4];
                         try
                         {
-                            ProxyPassword = encoding.GetString(Convert.FromBase64String(registryValues[5]));
+                            ProxyPassword = UnprotectPassword(registryValues[5]);
                         }
                         catch (FormatException)
                         {
@@ -194,7 +195,7 @@ namespace Selnevel.Common.NetWork
                         UserName = registryValues[1];
                         try
                         {
-                            Password = encoding.GetString(Convert.FromBase64String(registryValues[2]));
+                            Password = UnprotectPassword(registryValues[2]);
                         }
                         catch (FormatException)
                         {
@@ -245,7 +246,7 @@ namespace Selnevel.Common.NetWork
                         ProxyUserName = registryValues[6];
                         try
                         {
-                            ProxyPassword = encoding.GetString(Convert.FromBase64String(registryValues[7]));
+                            ProxyPassword = UnprotectPassword(registryValues[7]);
                         }
                         catch (FormatException)
                         {
@@ -271,7 +272,7 @@ namespace Selnevel.Common.NetWork
                 key = BrowserInteropHelper.Source.GetLeftPart(UriPartial.Authority);
 
                 arrayList.Add(UserName);
-                arrayList.Add(Convert.ToBase64String(encoding.GetBytes(Password)));
+                arrayList.Add(ProtectPassword(Password));
             }
             //----------------------------------
             // ローカル
@@ -282,7 +283,7 @@ namespace Selnevel.Common.NetWork
 
                 arrayList.Add(HostName);
                 arrayList.Add(UserName);
-                arrayList.Add(Convert.ToBase64String(encoding.GetBytes(Password)));
+                arrayList.Add(ProtectPassword(Password));
                 arrayList.Add(ConnectType == ConnectionType.SSL ? "1" : "0");
             }
             arrayList.Add(((int)CamType).ToString());
@@ -290,7 +291,7 @@ namespace Selnevel.Common.NetWork
             if (!string.IsNullOrEmpty(ProxyUserName))
             {
                 arrayList.Add(ProxyUserName);
-                arrayList.Add(Convert.ToBase64String(encoding.GetBytes(ProxyPassword)));
+                arrayList.Add(ProtectPassword(ProxyPassword));
             }
 
             if (arrayList.Count > 0)
@@ -324,6 +325,28 @@ namespace Selnevel.Common.NetWork
                 }
             }
             RegistryControlForVBAdminTools.DeleteRegistryValue(key);
+        }
+
+        //======================================================================
+        // パスワードをレジストリ用に保護・復元（DPAPI, 現在のユーザー）
+        // 以前の Base64 だけの値もそのまま読める
+        //======================================================================
+        private string ProtectPassword(string password)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(encoding.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        private string UnprotectPassword(string registryValue)
+        {
+            byte[] data = Convert.FromBase64String(registryValue);
+            try
+            {
+                data = ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser);
+            }
+            catch (CryptographicException)
+            {
+            }
+            return encoding.GetString(data);
         }
 
         //======================================================================

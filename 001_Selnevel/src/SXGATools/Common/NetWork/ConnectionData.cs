@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;
 using Selnevel.SXGATools.Common.Tools;
@@ -114,8 +115,8 @@ namespace Selnevel.SXGATools.Common.NetWork
 
                     string[] authenticationInfo = (string[])read;
 
-                    // Per-URI layout: user, base64 password, camera type, and then optionally
-                    // proxy user and base64 proxy password.
+                    // Per-URI layout: user, protected password, camera type, and then optionally
+                    // proxy user and protected proxy password.
                     if (authenticationInfo.Length >= 3)
                     {
                         this.UserName = authenticationInfo[0];
@@ -124,7 +125,7 @@ namespace Selnevel.SXGATools.Common.NetWork
                         {
                             // A password that is not valid base64 becomes empty rather than
                             // failing the load.
-                            this.Password = encoding.GetString(Convert.FromBase64String(authenticationInfo[1]));
+                            this.Password = this.UnprotectPassword(authenticationInfo[1]);
                         }
                         catch (FormatException)
                         {
@@ -153,7 +154,7 @@ namespace Selnevel.SXGATools.Common.NetWork
 
                         try
                         {
-                            this.ProxyPassword = encoding.GetString(Convert.FromBase64String(authenticationInfo[4]));
+                            this.ProxyPassword = this.UnprotectPassword(authenticationInfo[4]);
                         }
                         catch (FormatException)
                         {
@@ -169,7 +170,7 @@ namespace Selnevel.SXGATools.Common.NetWork
                 {
                     string[] authenticationInfo = (string[])read;
 
-                    // Local layout: host, user, base64 password, SSL flag "1"/"0", camera type,
+                    // Local layout: host, user, protected password, SSL flag "1"/"0", camera type,
                     // and then optionally proxy user and proxy password.
                     if (authenticationInfo.Length >= 5)
                     {
@@ -178,7 +179,7 @@ namespace Selnevel.SXGATools.Common.NetWork
 
                         try
                         {
-                            this.Password = encoding.GetString(Convert.FromBase64String(authenticationInfo[2]));
+                            this.Password = this.UnprotectPassword(authenticationInfo[2]);
                         }
                         catch (FormatException)
                         {
@@ -207,7 +208,7 @@ namespace Selnevel.SXGATools.Common.NetWork
 
                         try
                         {
-                            this.ProxyPassword = encoding.GetString(Convert.FromBase64String(authenticationInfo[6]));
+                            this.ProxyPassword = this.UnprotectPassword(authenticationInfo[6]);
                         }
                         catch (FormatException)
                         {
@@ -232,13 +233,13 @@ namespace Selnevel.SXGATools.Common.NetWork
                 uriString = REGISTRY_KEY_LOCAL_CONNECTION_DATA;
                 writeData.Add(this.HostName);
                 writeData.Add(this.UserName);
-                writeData.Add(Convert.ToBase64String(encoding.GetBytes(this.Password)));
+                writeData.Add(this.ProtectPassword(this.Password));
                 writeData.Add((this.ConnectType == ConnectionType.SSL ? "1" : "0"));
             }
             else
             {
                 writeData.Add(this.UserName);
-                writeData.Add(Convert.ToBase64String(encoding.GetBytes(this.Password)));
+                writeData.Add(this.ProtectPassword(this.Password));
             }
             writeData.Add(((int)this.CamType).ToString());
 
@@ -247,7 +248,7 @@ namespace Selnevel.SXGATools.Common.NetWork
             if (!(string.IsNullOrEmpty(this.ProxyUserName) || string.IsNullOrEmpty(this.ProxyPassword)))
             {
                 writeData.Add(this.ProxyUserName);
-                writeData.Add(Convert.ToBase64String(encoding.GetBytes(this.ProxyPassword)));
+                writeData.Add(this.ProtectPassword(this.ProxyPassword));
             }
             
             if (writeData.Count > 0)
@@ -286,6 +287,28 @@ namespace Selnevel.SXGATools.Common.NetWork
             }
 
             RegistryControlForVBAdminTools.DeleteRegistryValue(uriString);
+        }
+
+        /// <summary>
+        /// Passwords are stored as the Base64 of their DPAPI blob for the current user; a value
+        /// saved earlier as the Base64 of the plain text still reads.
+        /// </summary>
+        private string ProtectPassword(string password)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(encoding.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        private string UnprotectPassword(string registryValue)
+        {
+            byte[] data = Convert.FromBase64String(registryValue);
+            try
+            {
+                data = ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser);
+            }
+            catch (CryptographicException)
+            {
+            }
+            return encoding.GetString(data);
         }
 
         /// <summary>

@@ -197,8 +197,8 @@ namespace Selnevel.Common.NetWork.WVHttp
                                 {
                                     this.CameraInformationForRawStreamCompleted(
                                         string.Join("\r\n", (string[])readData.ToArray(typeof(string))));
-                                    readData.Clear();
                                 }
+                                readData.Clear();
                             }
                         }
                         // Stream mode always ends as cancelled when it leaves the loop, so the
